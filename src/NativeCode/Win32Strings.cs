@@ -1,0 +1,10 @@
+	
+namespace NativeCode 
+{
+	/// <summary>
+	/// Strings
+	/// </summary>
+	internal class Win32Strings
+	{
+	}
+}

@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+namespace TangoUI
+{
+    public partial class MenuForm
+    {
+    }
+}
