@@ -3,7 +3,6 @@ using System.IO.Ports;
 using System.Threading;
 using System.Collections.Generic;
 
-using ElsaFen.Utilities;
 using ElsaFen.BpControl;
 
 namespace ElsaFen
@@ -473,7 +472,7 @@ namespace ElsaFen
         /// </summary>
         private void StartBp(bool aIsSysOnly)
         {
-            FTickCountBpStart = ElsaFen.NativeCode.Win32.GetTickCount();
+            FTickCountBpStart = NativeCode.Win32.GetTickCount();
             FIsBpInProgress = true;
             FErrorCode = 0;
             FIsSysOnly = aIsSysOnly;

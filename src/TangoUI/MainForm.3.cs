@@ -127,7 +127,7 @@ namespace TangoUI
 			// ENTER key for start/stop bp
 			if ('\r' == lKeyChar) // Enter 
 			{
-				DoButtonActivity((int)ElsaFen.Tango.Screen.tmdButtonIndexes.StartStopBp);
+				DoButtonActivity(tmdButtons.cButtonMaskStartStop);
 				return;
 			}
 
@@ -898,7 +898,7 @@ namespace TangoUI
 
 			if (BpMachine.IsRunning)
 			{
-				if (BpMachine.ErrorState != (int)tmdInternalCommErrors.NoError)
+				if (BpMachine.ErrorState != smiBpCommandCooridinator.cBpErrorStateNone)
 				{
 					// InternalCommError
 
@@ -985,7 +985,7 @@ namespace TangoUI
 			if (aWantNotifyStressSystem && (Program.FStressSystem != null))
 			{
 				// The reading is tagged as a forced stop before it is handed to the stress system.
-				FBpControl.BpReading.ErrorCode = (int)tmdStressSystemErrorCodes.FORCE_STOP;
+				FBpControl.BpReading.ErrorCode = (int)smiBpControl.Status.cBP_STATUS_ABORT;
 				Program.FStressSystem.SetNewBp(FBpControl.BpReading, true);
 			}
 

@@ -2,17 +2,13 @@ using System;
 using System.Drawing;
 using System.Threading;
 
-using TangoUI.RangeCodes;
-using TangoUI.Screen;
 
 using TangoUI;
 
 using ElsaFen;
 using ElsaFen.BpControl;
-using ElsaFen.Screen;
 using ElsaFen.Tango;
 using ElsaFen.Tango.Screen;
-using ElsaFen.Tango.UI;
 
 using System.Windows.Forms;
 

@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Net.Sockets;
 using System.Threading;
-using System.Reflection.Emit;
 using Microsoft.Win32;
 
 namespace TangoUI
@@ -90,6 +89,19 @@ namespace TangoUI
 
         #region StressSystem USB Item Identification
 
+        /// <summary>
+        /// Makes aClassName the default USB function client driver; true when the registry then
+        /// names it.
+        /// </summary>
+        private bool SetDefaultUsbDriver(string aClassName)
+        {
+            Program.SetRegistryStressSystemUsbPort(
+                Program.STR_RegValueUsbSerClass == aClassName,
+                Program.STR_RegValueMassStorageClass == aClassName);
+            Program.GetRegistryStressSystemPortIsUsb();
+            return Program.FDefaultUsbDriverName == aClassName;
+        }
+
 
 
         internal bool StressSystemSetUsbForActiveSynch()
@@ -127,7 +139,7 @@ namespace TangoUI
         /// </summary>
         private void CheckKdkaInterfaceVoltage()
         {
-            smiBpCommandCooridinator oBpMachine = base.BpMachine;
+            smiBpCommandCooridinator oBpMachine = this.BpMachine;
             this.FBpControl.OnBpInterfaceVoltageAlreadySet += new EventHandler(this.DoOnBpInterfaceVoltageAlreadySet);
             // Clears any pending BP command and marks the machine busy before the voltage check
             // starts, so no reading is taken at the same time.

@@ -4,10 +4,9 @@ using System.Windows.Forms;
 using System.Threading;
 
 using NativeCode;
-using ActivityTimer;
+using static TangoUI.ActivityTimer;
 using ElsaFen;
 using ElsaFen.Tango;
-using ElsaFen.Tango.Resources;
 using ElsaFen.Tango.Screen;
 using ElsaFen.BpControl;
 
@@ -161,7 +160,7 @@ namespace TangoUI
 			{
 				if (FIsDkaMode)
 				{
-					lIsSysOnly = (aSettings.FBpTechniqueAus.CurrentIndex == (int) TangoMdConstants.Technique.SystolicOnlyInflation);
+					lIsSysOnly = (aSettings.FBpTechniqueAus.CurrentIndex == TangoMdSettings.cSettingIndexBpModeSysOnly);
 				}
 				else
 				{
@@ -172,7 +171,7 @@ namespace TangoUI
 			{
 				if (FIsDkaMode)
 				{
-					lIsSysOnly = (aSettings.FBpTechniqueAus.CurrentIndex == (int) TangoMdConstants.Technique.SystolicOnlyInflation);
+					lIsSysOnly = (aSettings.FBpTechniqueAus.CurrentIndex == TangoMdSettings.cSettingIndexBpModeSysOnly);
 				}
 				else
 				{
@@ -393,7 +392,7 @@ namespace TangoUI
 		private bool FNeedSendSetWaveformMode = true;
 		private bool FNeedSendSetTriggerMode = true;
 		private bool FNeedSendSetBinSkip = true;
-		private EcgTrigger FEcgTrigger = null;
+		private EcgTrigger FEcgTrigger = EcgTrigger.None;
 		private int FFirstButton;
 		private bool FHasStressSystemBeenConnected = false;
 		private bool FIsEcgDetected = false; // Used mostly to Validation measurement differences
@@ -837,7 +836,7 @@ namespace TangoUI
 
     private ElsaFen.smiLogger FTemperatureLogger = null;
 
-    public MainForm.TShowStatus ShowStatus = MainForm.TShowStatus.NoStatusDisplayed;
+    public MainForm.TShowStatus ShowStatus = null;
 
     #region Display
     private DateTime FLastSecondUpdate;

@@ -8,7 +8,7 @@ using ElsaFen;
 using ElsaFen.BpControl;
 using ElsaFen.Tango;
 using ElsaFen.Tango.Screen;
-using ElsaFen.Tango.NativeCode;
+using NativeCode;
 
 
 //

@@ -110,18 +110,18 @@ namespace TangoUI
         /// </summary>
         public static tmdLanguageType[] LanguageFonts =
             new tmdLanguageType[] {                                 
-                tmdLanguageType.useLatinFont,   // English
-                tmdLanguageType.useLatinFont,   // Dansk
-                tmdLanguageType.useLatinFont,   // Deutsch
-                tmdLanguageType.useLatinFont,   // Español
-                tmdLanguageType.useLatinFont,   // Français
-                tmdLanguageType.useLatinFont,   // Italiano
-                tmdLanguageType.useLatinFont,   // Nederlands
-                tmdLanguageType.useLatinFont,   // Norsk
-                tmdLanguageType.useLatinFont,   // Português
+                tmdLanguageType.useWesternFont,   // English
+                tmdLanguageType.useWesternFont,   // Dansk
+                tmdLanguageType.useWesternFont,   // Deutsch
+                tmdLanguageType.useWesternFont,   // Español
+                tmdLanguageType.useWesternFont,   // Français
+                tmdLanguageType.useWesternFont,   // Italiano
+                tmdLanguageType.useWesternFont,   // Nederlands
+                tmdLanguageType.useWesternFont,   // Norsk
+                tmdLanguageType.useWesternFont,   // Português
                 tmdLanguageType.useCyrillicFont, // Pусский
-                tmdLanguageType.useLatinFont,   // Suomalainen
-                tmdLanguageType.useLatinFont,   // Svenska
+                tmdLanguageType.useWesternFont,   // Suomalainen
+                tmdLanguageType.useWesternFont,   // Svenska
                 tmdLanguageType.useEasternFont,   // 中文（简体）
                 tmdLanguageType.useEasternFont,   // 日本語
             };

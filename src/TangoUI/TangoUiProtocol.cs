@@ -698,6 +698,9 @@ namespace TangoUI
 
         private const int cMaxAllowableCharactersToProcess = 50;
         private const int cCommonCommandLength = 5;
+        private const byte cSpace = (byte)' ';
+        private const byte cCarriageReturnAscii = (byte)'\r';
+        private const byte cLineFeedAscii = (byte)'\n';
         private const int cDebugOperatePneumaticsCommandLength = 17;
 
         private int FNextCommandCharacterIndex = 0;

@@ -27,6 +27,22 @@ namespace TangoUI
     }
 
     /// <summary>
+    /// Keys held while a menu item is selected to reach its hidden parts: yellow (Stat) for the
+    /// System Info extras, the log deletion and the service menu question, blue (Mode) to open the
+    /// service menu. Holding the other one as well (scroll_on, num_lock) keeps them locked.
+    /// </summary>
+    internal static class KeypadKey
+    {
+        public const int yellow = tmdButtons.cButtonMaskStat;
+
+        public const int blue = tmdButtons.cButtonMaskMode;
+
+        public const int scroll_on = tmdButtons.cButtonMaskMode;
+
+        public const int num_lock = tmdButtons.cButtonMaskStat;
+    }
+
+    /// <summary>
     /// Beep events; None is zero, so a default value means no beep.
     /// </summary>
     internal enum BeepType

@@ -317,7 +317,7 @@ namespace TangoUI
 								IntPtr lMainMemDcHdc = Program.FOffscreen.GetGraphicsMainBufferHdc();
 								IntPtr lBrushBackGroud = NativeCode.Win32Graphics.CreateSolidBrush(NativeCode.Win32Graphics.ColorToWin32(tmdColors.Blue100));
 								IntPtr lOldBrushHandle = NativeCode.Win32Graphics.SelectObject(lMainMemDcHdc, lBrushBackGroud);
-								IntPtr lPenOutline = NativeCode.Win32Graphics.CreatePen(NativeCode.Win32Graphics.PS_SOLID, 3, NativeCode.Win32Graphics.ColorToWin32(tmdColors.Blue70));
+								IntPtr lPenOutline = NativeCode.Win32Graphics.CreatePen((int)NativeCode.Win32Graphics.PenStyles.PS_SOLID, 3, NativeCode.Win32Graphics.ColorToWin32(tmdColors.Blue70));
 								IntPtr lOldPenHandle = NativeCode.Win32Graphics.SelectObject(lMainMemDcHdc, lPenOutline);
 
 								NativeCode.Win32Graphics.RoundRect(lMainMemDcHdc,
@@ -374,7 +374,7 @@ namespace TangoUI
 						IntPtr lOldBrushHandle = NativeCode.Win32Graphics.SelectObject(aGraphicsHDC, lDeviceBrush);
 
 						// Save the selected pen, create a new one with the border color, and restore the pen when exiting the function.
-						IntPtr lPenOutline = NativeCode.Win32Graphics.CreatePen(NativeCode.Win32Graphics.PS_SOLID, 1, NativeCode.Win32Graphics.ColorToWin32(aBorderColor));
+						IntPtr lPenOutline = NativeCode.Win32Graphics.CreatePen((int)NativeCode.Win32Graphics.PenStyles.PS_SOLID, 1, NativeCode.Win32Graphics.ColorToWin32(aBorderColor));
 						IntPtr lOldPenHandle = NativeCode.Win32Graphics.SelectObject(aGraphicsHDC, lPenOutline);
 
 						NativeCode.Win32Graphics.RoundRect(aGraphicsHDC,
@@ -401,7 +401,7 @@ namespace TangoUI
 						IntPtr lOldBrushHandle = NativeCode.Win32Graphics.SelectObject(aGraphicsHDC, lBrushBackGroud);
 
 						// Save the selected pen, create a new one with the border color, and restore the pen when exiting the function.
-						IntPtr lPenOutline = NativeCode.Win32Graphics.CreatePen(NativeCode.Win32Graphics.PS_SOLID, 1, NativeCode.Win32Graphics.ColorToWin32(aBorderColor));
+						IntPtr lPenOutline = NativeCode.Win32Graphics.CreatePen((int)NativeCode.Win32Graphics.PenStyles.PS_SOLID, 1, NativeCode.Win32Graphics.ColorToWin32(aBorderColor));
 						IntPtr lOldPenHandle = NativeCode.Win32Graphics.SelectObject(aGraphicsHDC, lPenOutline);
 
 						NativeCode.Win32Graphics.RoundRect(aGraphicsHDC,

@@ -41,6 +41,13 @@ namespace TangoUI
         }
 
         /// <summary>
+        /// Do nothing: entering this item already leaves the menu.
+        /// </summary>
+        public override void Select()
+        {
+        }
+
+        /// <summary>
         /// Leave the current menu.
         /// </summary>
         public override void Enter()

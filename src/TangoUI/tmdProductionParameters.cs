@@ -6,7 +6,7 @@ namespace TangoUI
     /// Process-wide production settings held in static fields, so every reader in the process sees
     /// the last value written.
     /// </summary>
-    public static class tmdProductionParameters
+    public static partial class tmdProductionParameters
     {
         #region Constants
 

@@ -107,7 +107,7 @@ namespace TangoUI
                 if (!FIsStressSystemConnectionProblemReported)
                 {
                     FIsStressSystemConnectionProblemReported = true;
-                    Program.LogException((int)tmdTangoStatusCodes.cSendingToStressSys, "No communication link to stress system defined");
+                    Program.LogException(Program.cErrorNumberBackgroundException, "No communication link to stress system defined");
                 }
                 return;
             }

@@ -9,6 +9,16 @@ namespace ElsaFen.BpControl
 {
     public class smiBpControl
     {
+        /// <summary>
+        /// Reading status as the BP module reports it in its error code (see tmdBpErrorCodes).
+        /// </summary>
+        public enum Status
+        {
+            cBP_STATUS_SUCCESS = tmdBpErrorCodes.NoError,
+            cBP_STATUS_ABORT = tmdBpErrorCodes.UserAbort,
+            cBP_STATUS_PNEUMATIC_LEAK = tmdBpErrorCodes.AirLeak,
+        }
+
         public struct BpReply
         {
             public int sys; // units of mmHg
