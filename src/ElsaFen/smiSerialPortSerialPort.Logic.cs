@@ -66,7 +66,8 @@ namespace ElsaFen
             FSerialPort.ReadTimeout = 200;
             // A threshold of 1 raises DataReceived as soon as any byte arrives. Handlers may
             // therefore see partial messages.
-            FSerialPort.ReceivedBytesThreshold = 1;
+            if (!smiSerialPortReader.IsEventMissing)
+                FSerialPort.ReceivedBytesThreshold = 1;
             FSerialPort.Handshake = Handshake.None;
             // ASCII encoding turns any char above 127 into '?' on write.
             FSerialPort.Encoding = Encoding.ASCII;
@@ -281,6 +282,7 @@ namespace ElsaFen
         public override void Open()
         {
             this.FSerialPort.Open();
+            smiSerialPortReader.Start(this.FSerialPort, DoDataReceived);
         }
 
         public override int Read(byte[] buffer, int offset, int count)

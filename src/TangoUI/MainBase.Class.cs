@@ -500,21 +500,10 @@ namespace TangoUI
                     }
                 }
 
-                // COM1 is looked up once; if the list has no "COM1", the index stays -1 and
-                // indexing the port list throws.
+                // The COM1 link is created once, by its name.
                 if (null == Program.FCom1SerialPort)
                 {
-                    int vSelectedPort = -1;
-                    string[] vPortList = System.IO.Ports.SerialPort.GetPortNames();
-                    for (int i = 0; i < vPortList.Length; i++)
-                    {
-                        if (vPortList[i] == "COM1")
-                        {
-                            vSelectedPort = i;
-                            break;
-                        }
-                    }
-                    Program.FCom1SerialPort = new smiSerialCommLink(vPortList[vSelectedPort], 9600, new ProcessBytesDelegate(Program.FStressSystem.ProcessCharacters));
+                    Program.FCom1SerialPort = new smiSerialCommLink("COM1", 9600, new ProcessBytesDelegate(Program.FStressSystem.ProcessCharacters));
                 }
 
                 // Both ports are re-pointed at the new handler, including ports that were created

@@ -1155,18 +1155,18 @@ namespace TangoUI
       {
         return;
       }
-      Microsoft.Win32.RegistryKey lKeyLocalMachineSoftware = lRegistryRoot.OpenSubKey(@"\Software", true);
+      Microsoft.Win32.RegistryKey lKeyLocalMachineSoftware = lRegistryRoot.OpenSubKey(@"Software", true);
       if (null == lKeyLocalMachineSoftware)
       {
         return;
       }
 
-      Microsoft.Win32.RegistryKey lKeyLocalMachineSoftwareElsaFen = lKeyLocalMachineSoftware.CreateSubKey(@"\ElsaFen");
+      Microsoft.Win32.RegistryKey lKeyLocalMachineSoftwareElsaFen = lKeyLocalMachineSoftware.CreateSubKey(@"ElsaFen");
       if (null == lKeyLocalMachineSoftwareElsaFen)
       {
         return;
       }
-      Microsoft.Win32.RegistryKey lKeyLocalMachineSoftwareElsaFenTango = lKeyLocalMachineSoftwareElsaFen.CreateSubKey(@"\TangoMD");
+      Microsoft.Win32.RegistryKey lKeyLocalMachineSoftwareElsaFenTango = lKeyLocalMachineSoftwareElsaFen.CreateSubKey(@"TangoMD");
       if (null == lKeyLocalMachineSoftwareElsaFenTango)
       {
         return;
@@ -1182,7 +1182,7 @@ namespace TangoUI
       {
         return;
       }
-      Microsoft.Win32.RegistryKey lKeyParameters = lRegistryRoot.OpenSubKey(@"\Software\ElsaFen\TangoMD");
+      Microsoft.Win32.RegistryKey lKeyParameters = lRegistryRoot.OpenSubKey(@"Software\ElsaFen\TangoMD");
       if (null == lKeyParameters)
       {
         return;

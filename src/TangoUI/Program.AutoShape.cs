@@ -40,9 +40,9 @@ namespace TangoUI
         // Usb driver names
         internal static string FDefaultUsbDriverName = string.Empty;
 
-        private const string STR_RegKeyDriversUsbFunctionDrivers = @"\Drivers\USB\FunctionDrivers";
+        private const string STR_RegKeyDriversUsbFunctionDrivers = @"Drivers\USB\FunctionDrivers";
         private const string STR_RegKeyDriversUsbFunctionDriversUsbSerClass =
-            @"\Drivers\USB\FunctionDrivers\USBSER_Class";
+            @"Drivers\USB\FunctionDrivers\USBSER_Class";
 
         private const string STR_RegEntryDriversUsbFunctionDriverDefaultClientDriver =
             @"DefaultClientDriver";
@@ -354,7 +354,7 @@ namespace TangoUI
             RegistryKey key1 = Registry.CurrentUser;
             if (null == key1) return;
 
-            using (RegistryKey key2 = key1.OpenSubKey(@"\ControlPanel\Comm", true))
+            using (RegistryKey key2 = key1.OpenSubKey(@"ControlPanel\Comm", true))
             {
                 if (key2 == null) return;
 
@@ -380,7 +380,7 @@ namespace TangoUI
             RegistryKey key1 = Registry.LocalMachine;
             if (null == key1) return;
 
-            using (RegistryKey key2 = key1.CreateSubKey(@"\Software\Toradex\Launcher"))
+            using (RegistryKey key2 = key1.CreateSubKey(@"Software\Toradex\Launcher"))
             {
                 if (key2 == null) return;
 
@@ -467,7 +467,7 @@ namespace TangoUI
             RegistryKey lUserKey = Registry.CurrentUser;
             if (null != lUserKey)
             {
-                using (RegistryKey lUserMuiLangKey = lUserKey.OpenSubKey(@"\MUI", true))
+                using (RegistryKey lUserMuiLangKey = lUserKey.OpenSubKey(@"MUI", true))
                 {
                     if (lUserMuiLangKey != null)
                     {

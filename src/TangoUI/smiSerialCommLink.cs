@@ -34,7 +34,8 @@ namespace TangoUI
             // if nothing read after 200 ms, it is an error
             FSerialPort.ReadTimeout = 200; // ms
             // when this is set to 1, the timeout doesn't work
-            FSerialPort.ReceivedBytesThreshold = 1; // 1 byte
+            if (!ElsaFen.smiSerialPortReader.IsEventMissing)
+                FSerialPort.ReceivedBytesThreshold = 1; // 1 byte
             FSerialPort.Handshake = Handshake.None;
         }
 
@@ -48,6 +49,7 @@ namespace TangoUI
             {
                 FSerialPort.Open();
             }
+            ElsaFen.smiSerialPortReader.Start(FSerialPort, DoDataReceived);
         }
 
         public void Close()
@@ -80,6 +82,7 @@ namespace TangoUI
             FSerialPort.StopBits = aStopBits;
 
             FSerialPort.Open();
+            ElsaFen.smiSerialPortReader.Start(FSerialPort, DoDataReceived);
         }
 
         public void SetErrorReceivedHandler(System.IO.Ports.SerialErrorReceivedEventHandler aErrorReceivedHandler)

@@ -87,6 +87,7 @@ namespace ElsaFen.BpControl
             if ((FSerialPort != null) && !FSerialPort.IsOpen)
             {
                 FSerialPort.Open();
+                smiSerialPortReader.Start(FSerialPort, ReceiveSpO2Characters);
             }
         }
 
