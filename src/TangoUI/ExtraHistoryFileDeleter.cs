@@ -127,9 +127,9 @@ namespace TangoUI
 
             int i = lCount - 1;
 
-            // Stops when i equals FBpHistoryMaxCount, so max+1 files remain; e.g. 105 files with a
-            // limit of 100 deletes indices 104 to 101.
-            for (; i > Program.FBpHistoryMaxCount; i--)
+            // Stops below FBpHistoryMaxCount, so the newest max files remain; e.g. 105 files with a
+            // limit of 100 deletes indices 104 to 100.
+            for (; i >= Program.FBpHistoryMaxCount; i--)
             {
                 try
                 {

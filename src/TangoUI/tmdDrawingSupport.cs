@@ -353,7 +353,8 @@ namespace TangoUI
 						}
 						finally
 						{
-								if (lGraphics != null) { lGraphics.Dispose(); }
+								// lGraphics is the shared offscreen buffer's Graphics: it stays
+								// open for the other drawing code.
 						}
 				}
 

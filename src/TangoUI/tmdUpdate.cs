@@ -184,7 +184,7 @@ namespace TangoUI
                         int Index = Line.IndexOf("=");
                         if (0 < Index)
                         {
-                            string Key = Line.Substring(1, Index - 1).ToLower();
+                            string Key = Line.Substring(1, Index - 1);
                             string Value = Line.Substring(Index + 1);
                             int ValueInt = FileSizeTextToInt(Value);
 
@@ -221,7 +221,7 @@ namespace TangoUI
         {
             for (int Index = 0; Index < aFileSizes.Count; Index++)
             {
-                if (aFileSizes[Index].Name == aFilename.ToLower())
+                if (aFileSizes[Index].Name.ToLower() == aFilename.ToLower())
                 {
                     return aFileSizes[Index].value;
                 }
@@ -419,7 +419,7 @@ namespace TangoUI
         /// </summary>
         private static void GetExeNames()
         {  
-            string ExeName = Assembly.GetExecutingAssembly().GetName().CodeBase;
+            string ExeName = new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath;
             FExeDirectoryName = Path.GetDirectoryName(ExeName);
             DirectoryInfo ExeDirInfo = new DirectoryInfo(FExeDirectoryName);
             if (ExeDirInfo.Exists)
