@@ -1,0 +1,101 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Threading;
+using ElsaFen;
+using Xunit;
+
+namespace TangoUI.Tests
+{
+    /// <summary>
+    /// The port wrappers on a linked pair of pseudo-terminals (socat), as the program's COM ports
+    /// are linked here.
+    /// </summary>
+    public class SerialReceiveTests : IDisposable
+    {
+        private readonly string FFolder = Path.Combine(Path.GetTempPath(), "serial" + Guid.NewGuid().ToString("N"));
+        private readonly Process FSocat;
+
+        public SerialReceiveTests()
+        {
+            Directory.CreateDirectory(FFolder);
+            FSocat = Process.Start(new ProcessStartInfo("socat",
+                string.Format("pty,raw,echo=0,link={0}/COM pty,raw,echo=0,link={0}/far", FFolder)) { UseShellExecute = false });
+            for (int i = 0; i < 100 && !(File.Exists(FFolder + "/COM") && File.Exists(FFolder + "/far")); i++)
+            {
+                Thread.Sleep(50);
+            }
+        }
+
+        public void Dispose()
+        {
+            FSocat.Kill();
+            FSocat.WaitForExit();
+            Directory.Delete(FFolder, true);
+        }
+
+        private static bool WaitFor(Func<bool> aCondition)
+        {
+            for (int i = 0; i < 200 && !aCondition(); i++)
+            {
+                Thread.Sleep(25);
+            }
+            return aCondition();
+        }
+
+        [Fact]
+        public void StressLinkDeliversReceivedBytesAndSendsItsAnswer()
+        {
+            StringBuilder lReceived = new StringBuilder();
+            smiSerialCommLink lLink = new smiSerialCommLink(FFolder + "/COM", 9600,
+                delegate(uint aCount, byte[] aBytes) { lock (lReceived) lReceived.Append(Encoding.ASCII.GetString(aBytes, 0, (int)aCount)); });
+            lLink.Open();
+            try
+            {
+                using (FileStream lFar = new FileStream(FFolder + "/far", FileMode.Open, FileAccess.ReadWrite))
+                {
+                    lFar.Write(Encoding.ASCII.GetBytes("STRT\n\r"), 0, 6);
+                    lFar.Flush();
+                    Assert.True(WaitFor(() => { lock (lReceived) return lReceived.ToString() == "STRT\n\r"; }));
+                    Assert.Same(lLink, Program.FStressSerialPort);
+
+                    lLink.Send(0, 2, Encoding.ASCII.GetBytes("OK"));
+                    byte[] lAnswer = new byte[2];
+                    Assert.Equal(2, lFar.Read(lAnswer, 0, 2));
+                    Assert.Equal("OK", Encoding.ASCII.GetString(lAnswer));
+                }
+            }
+            finally
+            {
+                lLink.Close();
+            }
+        }
+
+        [Fact]
+        public void BpModulePortRaisesDataReceivedWithTheWrapperAsSender()
+        {
+            smiSerialPortSerialPort lPort = new smiSerialPortSerialPort(FFolder + "/COM", 9600, System.IO.Ports.Parity.None, 8, System.IO.Ports.StopBits.One);
+            object lSender = null;
+            int lCount = 0;
+            lPort.DataReceived += delegate(object aSender, System.IO.Ports.SerialDataReceivedEventArgs e)
+            {
+                lSender = aSender;
+                lCount = ((smiSerialPort)aSender).BytesToRead;
+                ((smiSerialPort)aSender).Read(new byte[lCount], 0, lCount);
+            };
+            lPort.Open();
+            try
+            {
+                File.WriteAllBytes(FFolder + "/far", new byte[] { 0x02, 0x05, 0x41 });
+                Assert.True(WaitFor(() => lSender != null));
+                Assert.Same(lPort, lSender);
+                Assert.True(lCount > 0);
+            }
+            finally
+            {
+                lPort.Close();
+            }
+        }
+    }
+}
