@@ -501,6 +501,18 @@ namespace TangoUI
 				// Draws the text rotated by the given angle in degrees, starting at the bottom left of its bounds.
 				public static void DrawLabel(smiDrawTextObject aTextObject, int aAngle)
 				{
+						if (PlatformID.WinCE != Environment.OSVersion.Platform)
+						{
+								// Desktop GDI+ takes no rotated LogFont: the drawing is turned
+								// instead, counterclockwise as the escapement turns it.
+								System.Drawing.Drawing2D.GraphicsState lState = Program.FOffscreen.FBufferGraphics.Save();
+								Program.FOffscreen.FBufferGraphics.TranslateTransform(aTextObject.Bounds.Left, aTextObject.Bounds.Bottom);
+								Program.FOffscreen.FBufferGraphics.RotateTransform(-aAngle);
+								Program.FOffscreen.FBufferGraphics.DrawString(aTextObject.Text, aTextObject.Font, aTextObject.Brush, 0, 0,
+										new StringFormat(StringFormatFlags.NoWrap | StringFormatFlags.NoClip));
+								Program.FOffscreen.FBufferGraphics.Restore(lState);
+								return;
+						}
 						LogFont lLogFont = new LogFont();
 						// LOGFONT escapement is in tenths of a degree, so 90 degrees becomes 900.
 						// Orientation matches it so the glyphs turn with the baseline.
