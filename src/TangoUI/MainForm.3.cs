@@ -531,7 +531,7 @@ namespace TangoUI
 			FCurrentMessageBoxInfo.TitleBrush = tmdDrawingSupport.GetBrushFromColor(System.Drawing.Color.White); // Color.White
 
 			FCurrentMessageBoxInfo.Message = tmdNotificationText.AbortBpMessage;
-			FCurrentMessageBoxInfo.MessageBrush = null; // Color.Black
+			FCurrentMessageBoxInfo.MessageBrush = tmdDrawingSupport.GetBrushFromColor(System.Drawing.Color.Black); // Color.Black
 
 			tmdDrawingSupport.DrawMessageBoxInfo(FCurrentMessageBoxInfo);
 			// The abort message clears itself after one second.
