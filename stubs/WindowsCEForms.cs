@@ -46,7 +46,7 @@ namespace Microsoft.WindowsCE.Forms
         private static extern void StubSetPostMessageSink(PostMessageSink aSink);
 
         private readonly IntPtr FHwnd;
-        private readonly SynchronizationContext FContext;
+        private readonly System.Windows.Forms.Control FControl = new System.Windows.Forms.Control();
 
         static MessageWindow()
         {
@@ -65,7 +65,8 @@ namespace Microsoft.WindowsCE.Forms
 
         public MessageWindow()
         {
-            FContext = SynchronizationContext.Current ?? new System.Windows.Forms.WindowsFormsSynchronizationContext();
+            // The hidden control's handle ties the window to the thread that creates it.
+            IntPtr lHandle = FControl.Handle;
             lock (sWindows)
             {
                 FHwnd = (IntPtr)Interlocked.Increment(ref sLastHandle);
@@ -94,10 +95,10 @@ namespace Microsoft.WindowsCE.Forms
                 }
             }
             Message lMessage = Message.Create(hWnd, (int)msg, wParam, lParam);
-            lWindow.FContext.Post(delegate
+            lWindow.FControl.BeginInvoke((System.Windows.Forms.MethodInvoker)delegate
             {
                 lWindow.WndProc(ref lMessage);
-            }, null);
+            });
             return true;
         }
 
@@ -107,6 +108,7 @@ namespace Microsoft.WindowsCE.Forms
             {
                 sWindows.Remove(FHwnd);
             }
+            FControl.Dispose();
         }
     }
 
