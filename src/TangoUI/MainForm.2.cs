@@ -568,6 +568,13 @@ namespace TangoUI
     /// </summary>
     private void DoOnBpReadingReceived(object sender, System.EventArgs e)
     {
+      // The reading is drawn into the shared screen buffer, which libgdiplus can't draw from two
+      // threads at once: the BP thread hands it to the UI thread.
+      if (InvokeRequired)
+      {
+        Invoke(new EventHandler(DoOnBpReadingReceived), sender, e);
+        return;
+      }
       // This only extends a countdown that has less than one minute left. A stopped countdown at 0
       // is never started here.
       if (FSecondsToNewPatientPrompt > 0 && FSecondsToNewPatientPrompt < cOneMinuteSecondCount)
