@@ -1486,7 +1486,7 @@ namespace TangoUI {
         if(object.ReferenceEquals(null, FSystemInfoBpSnFormat)) {
           FSystemInfoBpSnFormat = CommonText.SystemInfoBpSnFormat;
           if(string.IsNullOrEmpty(FSystemInfoBpSnFormat))
-            FSystemInfoBpSnFormat = "=Internal Board S/N: {0}";
+            FSystemInfoBpSnFormat = "Internal Board S/N: {0}";
         }
         return FSystemInfoBpSnFormat;
       }
@@ -1704,7 +1704,7 @@ namespace TangoUI {
         if(object.ReferenceEquals(null, FMenuCurrentDay)) {
           FMenuCurrentDay = CommonText.MenuCurrentDay;
           if(string.IsNullOrEmpty(FMenuCurrentDay))
-            FMenuCurrentDay = "=Current Day";
+            FMenuCurrentDay = "Current Day";
         }
         return FMenuCurrentDay;
       }

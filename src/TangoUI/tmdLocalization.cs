@@ -124,8 +124,8 @@ namespace TangoUI
 
         // Covers the join of the two rounded bars with a black body, leaving 30 pixels at the top
         // and 25 at the bottom showing the bars.
-        aGraphics.FillRectangle(new SolidBrush(Color.Black), new Rectangle(FBounds.Left, FBounds.Top + 30, FBounds.Width, FBounds.Height - 55));
         aGraphics.ReleaseHdc(aHDC);
+        aGraphics.FillRectangle(new SolidBrush(Color.Black), new Rectangle(FBounds.Left, FBounds.Top + 30, FBounds.Width, FBounds.Height - 55));
 
         int FEntryBottom = this.GetThisBoxTop( Selections.Count - 1, FLabelSize );
 

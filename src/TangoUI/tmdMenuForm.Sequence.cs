@@ -45,10 +45,10 @@ namespace TangoUI
             {
                 if ((Program.FBpHistory.Readings(lIndex).ErrorCode == 0) && (0 < Program.FBpHistory.Readings(lIndex).SystolicReading.Value) && (0 < Program.FBpHistory.Readings(lIndex).DiastolicReading.Value))
                 {
-                    // MAP is recomputed for all readings as (2×sys + dia)/3. For example, 130/90
-                    // gives 116, using integer division. Readings that are not valid get
+                    // MAP is recomputed for all readings as (sys + 2×dia)/3. For example, 130/90
+                    // gives 103, using integer division. Readings that are not valid get
                     // cValueNotAvailable.
-                    Program.FBpHistory.Readings(lIndex).Map = (Program.FBpHistory.Readings(lIndex).SystolicReading.Value * 2 + Program.FBpHistory.Readings(lIndex).DiastolicReading.Value) / 3;
+                    Program.FBpHistory.Readings(lIndex).Map = (Program.FBpHistory.Readings(lIndex).SystolicReading.Value + Program.FBpHistory.Readings(lIndex).DiastolicReading.Value * 2) / 3;
                 }
                 else
                 {

@@ -132,7 +132,7 @@ namespace TangoUI.Tests
         {
             Start("10\n11\n10\n12\n10\n00\n");
             int lFilesBefore = ReadingFileCount();
-            Press("02\n00\n");
+            SendToProgram("STRT\n\r");
             Thread.Sleep(4000);
             Press("02\n00\n");
 
