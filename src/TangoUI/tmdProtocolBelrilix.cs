@@ -148,7 +148,7 @@ namespace TangoUI
                       aBp.DiastolicReading.RawValue, 
                       aBp.HeartRateReading.RawValue,
                       (uint)meanPressure,
-                      (period.Minutes*100+period.Seconds)
+                      ((int)period.TotalMinutes*100+period.Seconds)
                     );
             else
                 bpValuesString = string.Format(
@@ -164,7 +164,7 @@ namespace TangoUI
                     0,
                     0,
                     0,
-                    (period.Minutes * 100 + period.Seconds)
+                    ((int)period.TotalMinutes * 100 + period.Seconds)
                     );
             FCurrentBp = Encoding.ASCII.GetBytes(bpValuesString);
             return FCurrentBp.Length;

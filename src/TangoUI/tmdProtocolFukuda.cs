@@ -653,9 +653,7 @@ namespace TangoUI
                     switch (aFunction)
                     {
                         case (byte)'T': //Adjust Time
-                            // Only the seconds field is applied; the decoded minutes are never
-                            // used.
-                            PresetProtocolTimer(aSeconds);
+                            PresetProtocolTimer(aMinutes * 60 + aSeconds);
                             ReplyByte(cACK);
                             lIsCommandOk = true;
                             break;
