@@ -150,8 +150,8 @@ namespace TangoUI
 		#region Stat and Sys
 
 		/// <summary>
-		/// Both stat branches give the same result. Sys-only is true only in auscultatory mode with
-		/// the systolic-only inflation technique.
+		/// Sys-only is true only in auscultatory mode with the systolic-only technique: in stat mode
+		/// the stat technique, otherwise the normal one.
 		/// </summary>
 		private void CheckForSysOnly(TangoMdSettings aSettings)
 		{
@@ -160,7 +160,7 @@ namespace TangoUI
 			{
 				if (FIsDkaMode)
 				{
-					lIsSysOnly = (aSettings.FBpTechniqueAus.CurrentIndex == TangoMdSettings.cSettingIndexBpModeSysOnly);
+					lIsSysOnly = (aSettings.FStatBpTechniqueAus.CurrentIndex == TangoMdSettings.cSettingIndexBpModeSysOnly);
 				}
 				else
 				{

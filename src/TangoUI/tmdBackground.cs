@@ -1965,8 +1965,8 @@ namespace TangoUI
 
         /// <summary>
         /// Picks the first reading number shown so the selection sits near slot 7 of the visible
-        /// window. For example, with 20 readings and 11 slots, selecting 10 gives base 10, and
-        /// selecting 18 gives base 10 (20 - 10). The result is never below 1.
+        /// window. For example, with 20 readings and 11 slots, selecting 10 gives base 3 (10 - 7),
+        /// and selecting 18 gives base 10 (20 - 10). The result is never below 1.
         /// </summary>
         public int GetDisplayBaseReadingNumber(int aSelectedReadingNumber, int aTotalReadingCount, int aTotalDisplayCount)
         {
@@ -1975,7 +1975,7 @@ namespace TangoUI
             {
                 // Near the end of the list, the window is pinned to show the last readings, but
                 // never so far that the selected reading falls off its left edge.
-                if ((aTotalReadingCount - aSelectedReadingNumber) >=
+                if ((aTotalReadingCount - aSelectedReadingNumber) <
                     ((aTotalDisplayCount - 1) - cIdealSelectedDisplayIndex))
                 {
                     lBaseReadingNumber = (aTotalReadingCount - aTotalDisplayCount) + 1;

@@ -16,6 +16,7 @@ namespace TangoUI.Tests
     public class ProgramRunTests : IDisposable
     {
         private const string cResults = "/FlashDisk/ElsaFen/Results";
+        private static readonly string[] cSettings = { "/FlashDisk/ElsaFen/TangoUI.TangoMdSettingsStore.smi", "/FlashDisk/ElsaFen/TangoUI.TangoMdSettingsStore.smi.bak" };
         private readonly string FRun = Path.Combine(Path.GetTempPath(), "run" + Guid.NewGuid().ToString("N"));
         private readonly Process[] FSocat = new Process[3];
         private Process FProgram;
@@ -24,6 +25,8 @@ namespace TangoUI.Tests
         public ProgramRunTests()
         {
             Directory.CreateDirectory(FRun);
+            // The program starts on its factory settings.
+            UpdateTests.SetAside(cSettings);
             string[] lPairs = { "COM1 stress", "COM2 spo2", "COM3 bp" };
             for (int i = 0; i < lPairs.Length; i++)
             {
@@ -47,6 +50,7 @@ namespace TangoUI.Tests
                 lSocat.WaitForExit();
             }
             Directory.Delete(FRun, true);
+            UpdateTests.Remove(cSettings);
         }
 
         private static bool WaitFor(Func<bool> aCondition, int aSeconds)
@@ -131,14 +135,22 @@ namespace TangoUI.Tests
         public void StartStopDuringAReadingAbortsIt()
         {
             Start("10\n11\n10\n12\n10\n00\n");
-            int lFilesBefore = ReadingFileCount();
             SendToProgram("STRT\n\r");
-            Thread.Sleep(4000);
+            // The cuff inflates.
+            Assert.True(WaitFor(delegate
+            {
+                SendToProgram("CUFF\n\r");
+                Thread.Sleep(500);
+                return Regex.IsMatch(StressOutput(), "C:0[0-9]{2}[1-9]");
+            }, 30), StressOutput());
+            int lSent = StressOutput().Length;
+
             Press("02\n00\n");
 
-            Thread.Sleep(30000);
+            // No reading follows: at most the stopped one, without values.
+            Thread.Sleep(40000);
             Assert.False(FProgram.HasExited);
-            Assert.Equal(lFilesBefore, ReadingFileCount());
+            Assert.DoesNotMatch("0000T\n\r0[0-9]{3}[1-9]", StressOutput().Substring(lSent));
         }
     }
 }
