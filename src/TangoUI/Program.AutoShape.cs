@@ -629,9 +629,12 @@ namespace TangoUI
                 ref FDemoModeIndex, ref FDemoModeSequence))
             {
                 FIsDemoMode = true;
-                int lProgress = 50;
-                MainForm.FSplashScreen.ProgressText = tmdCommonText.DemoText;
-                MainForm.FSplashScreen.ShowProgress(lProgress);
+                if (MainForm.FSplashScreen != null)
+                {
+                    int lProgress = 50;
+                    MainForm.FSplashScreen.ProgressText = tmdCommonText.DemoText;
+                    MainForm.FSplashScreen.ShowProgress(lProgress);
+                }
             }
             if (CheckSequence(aCurrentKeys, ref lIsSequenceInProgress,
                 ref FMaintenanceModeIndex, ref FMaintenanceModeSequence))
@@ -642,24 +645,33 @@ namespace TangoUI
                 ref FSerialAnalyzerModeIndex, ref FSerialAnalyzerModeSequence))
             {
                 FIsSerialAnalyzerMode = true;
-                int lProgress = 70;
-                MainForm.FSplashScreen.ProgressText = tmdCommonText.StressPortSerial;
-                MainForm.FSplashScreen.ShowProgress(lProgress);
+                if (MainForm.FSplashScreen != null)
+                {
+                    int lProgress = 70;
+                    MainForm.FSplashScreen.ProgressText = tmdCommonText.StressPortSerial;
+                    MainForm.FSplashScreen.ShowProgress(lProgress);
+                }
             }
 
             if (CheckSequence(aCurrentKeys, ref lIsSequenceInProgress,
                 ref FRunExtraFileIndex, ref FRunExtraFileSequence))
             {
                 int lProgress = 80;
-                MainForm.FSplashScreen.ProgressText = "Run";
-                MainForm.FSplashScreen.ShowProgress(lProgress);
+                if (MainForm.FSplashScreen != null)
+                {
+                    MainForm.FSplashScreen.ProgressText = "Run";
+                    MainForm.FSplashScreen.ShowProgress(lProgress);
+                }
 
                 // Run the extra program from the USB drive if it is present.
                 if (System.IO.File.Exists(sExtraStartupExeFilename))
                 {
                     lProgress = 90;
-                    MainForm.FSplashScreen.ProgressText = "Run, Run";
-                    MainForm.FSplashScreen.ShowProgress(lProgress);
+                    if (MainForm.FSplashScreen != null)
+                    {
+                        MainForm.FSplashScreen.ProgressText = "Run, Run";
+                        MainForm.FSplashScreen.ShowProgress(lProgress);
+                    }
 
                     try
                     {

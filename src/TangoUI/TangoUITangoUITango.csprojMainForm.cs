@@ -329,6 +329,14 @@ namespace TangoUI
         FSplashScreen.ShowButtons(FScreen.AllButtonBounds);
       }
 
+      // The serial-analyzer sequence is counted only after the stress system was loaded above,
+      // so its traffic is hooked to the log here.
+      if (Program.FIsSerialAnalyzerMode && null != Program.FStressSystem)
+      {
+        Program.FStressSystem.OnReceiveRawBytes = new tmdProtocolBase.MonitorBytesDelegate(DoLogStressSystemReceiveRawBytes);
+        Program.FStressSystem.OnSendRawBytes = new tmdProtocolBase.MonitorBytesDelegate(DoLogStressSystemSendRawBytes);
+      }
+
       // When factory defaults are requested, the configuration is reloaded, the user is told, and
       // the program ends. Nothing after this runs for that case.
       if (Program.FWantFactoryDefaults)

@@ -152,5 +152,21 @@ namespace TangoUI.Tests
             Assert.False(FProgram.HasExited);
             Assert.DoesNotMatch("0000T\n\r0[0-9]{3}[1-9]", StressOutput().Substring(lSent));
         }
+
+        [Fact]
+        public void SleepStopsTheStressSystemGreetingAndAKeyWakesTheUnit()
+        {
+            Start("10\n11\n10\n12\n10\n00\n");
+            SendToProgram("Sleep! 1\n\r");
+            Thread.Sleep(3000);
+            int lAsleep = StressOutput().Length;
+
+            // Awake, the program greets the stress system every 5 s; asleep it is silent.
+            Thread.Sleep(12000);
+            Assert.Equal(lAsleep, StressOutput().Length);
+
+            Press("04\n00\n");
+            Assert.True(WaitFor(() => StressOutput().Substring(lAsleep).Contains("INITR"), 15));
+        }
     }
 }

@@ -29,5 +29,25 @@ namespace TangoUI.Tests
                 UpdateTests.Remove(lFile, lFile + ".bak", lDebugFile, lDebugFile + ".bak");
             }
         }
+
+        [Fact]
+        public void SerialAnalyzerSequenceWithoutTheSplashScreenSetsTheModeAsWhileAsleep()
+        {
+            // After the first activation the splash screen is gone; asleep there is no current form.
+            Assert.Null(MainForm.FSplashScreen);
+            Program.FIsSerialAnalyzerMode = false;
+            try
+            {
+                foreach (uint lKeys in new uint[] { 0x10, 0x11, 0x10, 0x11, 0x10, 0x11, 0x10, 0x00 })
+                {
+                    Program.DoKeyChangedProcedure(~lKeys & 0x3F);
+                }
+                Assert.True(Program.FIsSerialAnalyzerMode);
+            }
+            finally
+            {
+                Program.FIsSerialAnalyzerMode = false;
+            }
+        }
     }
 }
