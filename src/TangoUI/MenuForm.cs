@@ -1403,7 +1403,7 @@ namespace TangoUI
             {
                 DateTime lNow = DateTime.Now;
                 DateTime lEnd = lNow.AddMilliseconds(250);
-                while (0 <= DateTime.Now.CompareTo(lEnd)) ;
+                while (0 > DateTime.Now.CompareTo(lEnd)) ;
                 Program.FMainForm.BpControl.SetForegroundCommand(lFlags, smiCommandConstants.GetOperatePneumaticsCommand(lPump, lStep, lControl, lDump));
             }
             if (Program.DiagnosticTestHardware.FBeeper)
@@ -1434,7 +1434,7 @@ namespace TangoUI
             {
                 DateTime lNow = DateTime.Now;
                 DateTime lEnd = lNow.AddMilliseconds(250);
-                while (0 <= DateTime.Now.CompareTo(lEnd)) ;
+                while (0 > DateTime.Now.CompareTo(lEnd)) ;
                 Program.FMainForm.BpControl.SetForegroundCommand(false, smiCommandConstants.GetOperatePneumaticsCommand(lPump, lStep, lControl, lDump));
             }
         }
@@ -2181,7 +2181,7 @@ namespace TangoUI
             {
                 DateTime lNow = DateTime.Now;
                 DateTime lEnd = lNow.AddMilliseconds(250);
-                while (0 <= DateTime.Now.CompareTo(lEnd)) ;
+                while (0 > DateTime.Now.CompareTo(lEnd)) ;
                 if (!aBpControl.SetForegroundCommand(false, aCommand))
                 {
                     return false;
@@ -2446,18 +2446,18 @@ namespace TangoUI
             {
                 lNow = DateTime.Now;
                 lEnd = lNow.AddMilliseconds(250);
-                while (0 <= DateTime.Now.CompareTo(lEnd)) ;
+                while (0 > DateTime.Now.CompareTo(lEnd)) ;
                 Program.FMainForm.BpControl.SetForegroundCommand(false, smiCommandConstants.GetOperatePneumaticsCommand(0, 0, 0, 0));
             }
 
             lNow = DateTime.Now;
             lEnd = lNow.AddMilliseconds(250);
-            while (0 <= DateTime.Now.CompareTo(lEnd)) ;
+            while (0 > DateTime.Now.CompareTo(lEnd)) ;
             if (!Program.FMainForm.BpControl.SetForegroundCommand(false, smiCommandConstants.GetOperatePneumaticsCommand(0, 0, 0, 0)))
             {
                 lNow = DateTime.Now;
                 lEnd = lNow.AddMilliseconds(250);
-                while (0 <= DateTime.Now.CompareTo(lEnd)) ;
+                while (0 > DateTime.Now.CompareTo(lEnd)) ;
                 Program.FMainForm.BpControl.SetForegroundCommand(false, smiCommandConstants.GetOperatePneumaticsCommand(0, 0, 0, 0));
             }
         }
@@ -2484,18 +2484,18 @@ namespace TangoUI
             {
                 lNow = DateTime.Now;
                 lEnd = lNow.AddMilliseconds(250);
-                while (0 <= DateTime.Now.CompareTo(lEnd)) ;
+                while (0 > DateTime.Now.CompareTo(lEnd)) ;
                 Program.FMainForm.BpControl.SetForegroundCommand(false, lCommand);
             }
 
             lNow = DateTime.Now;
             lEnd = lNow.AddMilliseconds(250);
-            while (0 <= DateTime.Now.CompareTo(lEnd)) ;
+            while (0 > DateTime.Now.CompareTo(lEnd)) ;
             if (!Program.FMainForm.BpControl.SetForegroundCommand(false, lCommand))
             {
                 lNow = DateTime.Now;
                 lEnd = lNow.AddMilliseconds(250);
-                while (0 <= DateTime.Now.CompareTo(lEnd)) ;
+                while (0 > DateTime.Now.CompareTo(lEnd)) ;
                 Program.FMainForm.BpControl.SetForegroundCommand(false, lCommand);
             }
         }
