@@ -884,6 +884,12 @@ namespace TangoUI
 
 		private void DoOnExitBpMachineThread(object aSender, object aData)
 		{
+			// Drawn on the UI thread, as DoOnBpReadingReceived.
+			if (InvokeRequired)
+			{
+				Invoke(new EventHandler(DoOnExitBpMachineThread), aSender, aData);
+				return;
+			}
 			// The finish beep sounds only when a take-BP command was pending. Clearing that
 			// command afterwards stops a second exit from beeping again.
 			if (BpMachine.FTakeBpCommand != null)

@@ -459,6 +459,12 @@ namespace TangoUI
 
     private void DoOnAbortComplete(object aSender, EventArgs e)
     {
+      // Drawn on the UI thread, as DoOnBpReadingReceived.
+      if (InvokeRequired)
+      {
+        Invoke(new EventHandler(DoOnAbortComplete), aSender, e);
+        return;
+      }
       // Stop animation
       StopWaitingForBpResult();
       FStudyInfo.EndReading(false);
