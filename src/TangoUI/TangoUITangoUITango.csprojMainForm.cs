@@ -37,7 +37,7 @@ namespace TangoUI
       // Get name
       Assembly lAssembly = System.Reflection.Assembly.GetExecutingAssembly();
       Program.ProgramDirectory = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(
-        lAssembly.GetName().CodeBase));
+        new Uri(lAssembly.GetName().CodeBase).LocalPath));
       AssemblyName lCurrentName = lAssembly.GetName();
       Program.SetApplicationVersion(lCurrentName.Version);
 
