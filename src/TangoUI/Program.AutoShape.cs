@@ -693,12 +693,15 @@ namespace TangoUI
         /// <param name="aCurrentKeys">Current keypress state (numerical data.)</param>
         public static void DoKeyChangedProcedure(uint aCurrentKeys)
         {
-            // Save the keys.  Send the notification to the form.
-            FCurrentKeys = (byte)((~aCurrentKeys) & 0x3f); // hard key default interpretation.
+            byte lCurrentKeys = (byte)((~aCurrentKeys) & 0x3f); // hard key default interpretation.
 
             if (null == FCurrentForm)
             {
-                if (!CheckKeySequence(FCurrentKeys)
+                // The sequence acts before the keys are saved, so the start-up loop that waits for
+                // the release sees it only after the sequence's flags and stores are set.
+                bool lIsSequenceInProgress = CheckKeySequence(lCurrentKeys);
+                FCurrentKeys = lCurrentKeys;
+                if (!lIsSequenceInProgress
                     &&
                     (null != FMainForm)
                     &&
@@ -709,6 +712,9 @@ namespace TangoUI
                 }
                 return;
             }
+
+            // Save the keys.  Send the notification to the form.
+            FCurrentKeys = lCurrentKeys;
 
             // Let MainForm know that the user is doing something.
             if (null != FMainForm)
