@@ -36,8 +36,7 @@ namespace TangoUI
 
       // Get name
       Assembly lAssembly = System.Reflection.Assembly.GetExecutingAssembly();
-      Program.ProgramDirectory = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(
-        new Uri(lAssembly.GetName().CodeBase).LocalPath));
+      Program.ProgramDirectory = tmdUpdate.ExeDirectoryName;
       AssemblyName lCurrentName = lAssembly.GetName();
       Program.SetApplicationVersion(lCurrentName.Version);
 
