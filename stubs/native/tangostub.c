@@ -111,6 +111,10 @@ int SetSystemTime(const unsigned short *aSystemTime)
 
 typedef struct _cairo cairo_t;
 typedef struct _cairo_surface cairo_surface_t;
+typedef void (*CairoStep)(cairo_t *);
+typedef void (*CairoStepXY)(cairo_t *, double, double);
+typedef void (*SurfaceStep)(cairo_surface_t *);
+typedef int (*SurfaceSize)(cairo_surface_t *);
 enum { cGdiFree, cGdiSolidBrush, cGdiPatternBrush, cGdiPen };
 typedef struct { int Kind; int Color; int Width; } GdiObject;
 typedef struct { void *Hdc; GdiObject *Brush; GdiObject *Pen; } GdiSelection;
@@ -207,11 +211,11 @@ static void SetCairoColor(cairo_t *aCairo, int aColor)
 /* One elliptic corner arc of the rounded rectangle's path. */
 static void CornerArc(cairo_t *aCairo, double aX, double aY, double aRadiusX, double aRadiusY, double aFrom)
 {
-	((void (*)(cairo_t *))Cairo("cairo_save"))(aCairo);
-	((void (*)(cairo_t *, double, double))Cairo("cairo_translate"))(aCairo, aX, aY);
-	((void (*)(cairo_t *, double, double))Cairo("cairo_scale"))(aCairo, aRadiusX, aRadiusY);
+	((CairoStep)Cairo("cairo_save"))(aCairo);
+	((CairoStepXY)Cairo("cairo_translate"))(aCairo, aX, aY);
+	((CairoStepXY)Cairo("cairo_scale"))(aCairo, aRadiusX, aRadiusY);
 	((void (*)(cairo_t *, double, double, double, double, double))Cairo("cairo_arc"))(aCairo, 0, 0, 1, aFrom, aFrom + 1.5707963267948966);
-	((void (*)(cairo_t *))Cairo("cairo_restore"))(aCairo);
+	((CairoStep)Cairo("cairo_restore"))(aCairo);
 }
 
 int RoundRect(void *aHdc, int aLeft, int aTop, int aRight, int aBottom, int aW, int aH)
@@ -229,24 +233,24 @@ int RoundRect(void *aHdc, int aLeft, int aTop, int aRight, int aBottom, int aW, 
 		lRadiusX = (lRight - lLeft) / 2;
 	if (lRadiusY > (lBottom - lTop) / 2)
 		lRadiusY = (lBottom - lTop) / 2;
-	((void (*)(cairo_t *))Cairo("cairo_save"))(lCairo);
-	((void (*)(cairo_t *))Cairo("cairo_identity_matrix"))(lCairo);
-	((void (*)(cairo_t *))Cairo("cairo_reset_clip"))(lCairo);
-	((void (*)(cairo_t *))Cairo("cairo_new_path"))(lCairo);
+	((CairoStep)Cairo("cairo_save"))(lCairo);
+	((CairoStep)Cairo("cairo_identity_matrix"))(lCairo);
+	((CairoStep)Cairo("cairo_reset_clip"))(lCairo);
+	((CairoStep)Cairo("cairo_new_path"))(lCairo);
 	CornerArc(lCairo, lRight - lRadiusX, lTop + lRadiusY, lRadiusX, lRadiusY, -1.5707963267948966);
 	CornerArc(lCairo, lRight - lRadiusX, lBottom - lRadiusY, lRadiusX, lRadiusY, 0);
 	CornerArc(lCairo, lLeft + lRadiusX, lBottom - lRadiusY, lRadiusX, lRadiusY, 1.5707963267948966);
 	CornerArc(lCairo, lLeft + lRadiusX, lTop + lRadiusY, lRadiusX, lRadiusY, 3.141592653589793);
-	((void (*)(cairo_t *))Cairo("cairo_close_path"))(lCairo);
+	((CairoStep)Cairo("cairo_close_path"))(lCairo);
 	if (lSelection.Brush->Kind == cGdiSolidBrush)
 	{
 		SetCairoColor(lCairo, lSelection.Brush->Color);
-		((void (*)(cairo_t *))Cairo("cairo_fill_preserve"))(lCairo);
+		((CairoStep)Cairo("cairo_fill_preserve"))(lCairo);
 	}
 	SetCairoColor(lCairo, lSelection.Pen->Color);
 	((void (*)(cairo_t *, double))Cairo("cairo_set_line_width"))(lCairo, lSelection.Pen->Width);
-	((void (*)(cairo_t *))Cairo("cairo_stroke"))(lCairo);
-	((void (*)(cairo_t *))Cairo("cairo_restore"))(lCairo);
+	((CairoStep)Cairo("cairo_stroke"))(lCairo);
+	((CairoStep)Cairo("cairo_restore"))(lCairo);
 	return 1;
 }
 
@@ -259,11 +263,11 @@ int BitBlt(void *aDest, int aX, int aY, int aW, int aH, void *aSrc, int aSrcX, i
 	if (!aDest || aDest != aSrc || !Cairo("cairo_get_target"))
 		return 0;
 	lSurface = ((cairo_surface_t *(*)(cairo_t *))Cairo("cairo_get_target"))(CairoOf(aDest));
-	((void (*)(cairo_surface_t *))Cairo("cairo_surface_flush"))(lSurface);
+	((SurfaceStep)Cairo("cairo_surface_flush"))(lSurface);
 	lData = ((unsigned char *(*)(cairo_surface_t *))Cairo("cairo_image_surface_get_data"))(lSurface);
-	lStride = ((int (*)(cairo_surface_t *))Cairo("cairo_image_surface_get_stride"))(lSurface);
-	lWidth = ((int (*)(cairo_surface_t *))Cairo("cairo_image_surface_get_width"))(lSurface);
-	lHeight = ((int (*)(cairo_surface_t *))Cairo("cairo_image_surface_get_height"))(lSurface);
+	lStride = ((SurfaceSize)Cairo("cairo_image_surface_get_stride"))(lSurface);
+	lWidth = ((SurfaceSize)Cairo("cairo_image_surface_get_width"))(lSurface);
+	lHeight = ((SurfaceSize)Cairo("cairo_image_surface_get_height"))(lSurface);
 	if (!lData || aW <= 0 || aH <= 0 || aX < 0 || aY < 0 || aSrcX < 0 || aSrcY < 0
 		|| aX + aW > lWidth || aSrcX + aW > lWidth || aY + aH > lHeight || aSrcY + aH > lHeight)
 		return 0;
@@ -271,7 +275,7 @@ int BitBlt(void *aDest, int aX, int aY, int aW, int aH, void *aSrc, int aSrcX, i
 	lStep = aY > aSrcY ? -1 : 1;
 	for (lRow = lStep > 0 ? 0 : aH - 1; lRow >= 0 && lRow < aH; lRow += lStep)
 		memmove(lData + (aY + lRow) * lStride + aX * 4, lData + (aSrcY + lRow) * lStride + aSrcX * 4, aW * 4);
-	((void (*)(cairo_surface_t *))Cairo("cairo_surface_mark_dirty"))(lSurface);
+	((SurfaceStep)Cairo("cairo_surface_mark_dirty"))(lSurface);
 	return 1;
 }
 
