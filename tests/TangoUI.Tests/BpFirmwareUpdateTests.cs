@@ -83,7 +83,7 @@ namespace TangoUI.Tests
             Directory.CreateDirectory(lFolder);
             Process lSocat = Process.Start(new ProcessStartInfo("socat",
                 string.Format("pty,raw,echo=0,link={0}/COM3 pty,raw,echo=0,link={0}/bp", lFolder)) { UseShellExecute = false });
-            for (int i = 0; i < 100 && !File.Exists(lFolder + "/bp"); i++) Thread.Sleep(50);
+            ProgramRunTests.WaitFor(() => File.Exists(lFolder + "/bp"), 5);
             UpdateTests.SetAside("/USB HD/ElsaFen", "/FlashDisk/ElsaFen/b8280", "/FlashDisk/ElsaFen/b8280Backup");
             smiBpControl lBp = new smiBpControl(new smiSerialPortSerialPort(lFolder + "/COM3", 9600, System.IO.Ports.Parity.None, 8, System.IO.Ports.StopBits.One));
             List<byte[]> lReceived = new List<byte[]>();

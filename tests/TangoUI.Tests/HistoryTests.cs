@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Threading;
 using ElsaFen.BpControl;
 using Xunit;
 
@@ -63,7 +62,7 @@ namespace TangoUI.Tests
                 Program.FBpHistoryMaxCount = 3;
 
                 ExtraHistoryFileDeleter lDeleter = new ExtraHistoryFileDeleter(1);
-                for (int lTry = 0; lTry < 100 && lDeleter.IsThreadInProgress; lTry++) Thread.Sleep(50);
+                ProgramRunTests.WaitFor(() => !lDeleter.IsThreadInProgress, 5);
 
                 Assert.Equal(new[] { "00000003.SBP", "00000004.SBP", "00000005.SBP" }, Files());
             }

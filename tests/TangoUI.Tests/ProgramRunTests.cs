@@ -53,7 +53,7 @@ namespace TangoUI.Tests
             UpdateTests.Remove(cSettings);
         }
 
-        private static bool WaitFor(Func<bool> aCondition, int aSeconds)
+        internal static bool WaitFor(Func<bool> aCondition, int aSeconds)
         {
             DateTime lEnd = DateTime.Now.AddSeconds(aSeconds);
             while (!aCondition() && DateTime.Now < lEnd)

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
-using System.Threading;
 using ElsaFen;
 using Xunit;
 
@@ -22,10 +21,7 @@ namespace TangoUI.Tests
             Directory.CreateDirectory(FFolder);
             FSocat = Process.Start(new ProcessStartInfo("socat",
                 string.Format("pty,raw,echo=0,link={0}/COM pty,raw,echo=0,link={0}/far", FFolder)) { UseShellExecute = false });
-            for (int i = 0; i < 100 && !(File.Exists(FFolder + "/COM") && File.Exists(FFolder + "/far")); i++)
-            {
-                Thread.Sleep(50);
-            }
+            ProgramRunTests.WaitFor(() => File.Exists(FFolder + "/COM") && File.Exists(FFolder + "/far"), 5);
         }
 
         public void Dispose()
@@ -33,15 +29,6 @@ namespace TangoUI.Tests
             FSocat.Kill();
             FSocat.WaitForExit();
             Directory.Delete(FFolder, true);
-        }
-
-        private static bool WaitFor(Func<bool> aCondition)
-        {
-            for (int i = 0; i < 200 && !aCondition(); i++)
-            {
-                Thread.Sleep(25);
-            }
-            return aCondition();
         }
 
         [Fact]
@@ -57,7 +44,7 @@ namespace TangoUI.Tests
                 {
                     lFar.Write(Encoding.ASCII.GetBytes("STRT\n\r"), 0, 6);
                     lFar.Flush();
-                    Assert.True(WaitFor(() => { lock (lReceived) return lReceived.ToString() == "STRT\n\r"; }));
+                    Assert.True(ProgramRunTests.WaitFor(() => { lock (lReceived) return lReceived.ToString() == "STRT\n\r"; }, 5));
                     Assert.Same(lLink, Program.FStressSerialPort);
 
                     lLink.Send(0, 2, Encoding.ASCII.GetBytes("OK"));
@@ -88,7 +75,7 @@ namespace TangoUI.Tests
             try
             {
                 File.WriteAllBytes(FFolder + "/far", new byte[] { 0x02, 0x05, 0x41 });
-                Assert.True(WaitFor(() => lSender != null));
+                Assert.True(ProgramRunTests.WaitFor(() => lSender != null, 5));
                 Assert.Same(lPort, lSender);
                 Assert.True(lCount > 0);
             }
