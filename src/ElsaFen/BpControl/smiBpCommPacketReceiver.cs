@@ -193,8 +193,8 @@ namespace ElsaFen.BpControl
                     BytesToRead = fReceiveBufferSize;
                 }
 
-                // The read count is not checked; the count passed on below is the requested count.
-                port.Read(fReceiveBuffer, 0, BytesToRead);
+                // The count passed on below is the number of bytes actually read.
+                BytesToRead = port.Read(fReceiveBuffer, 0, BytesToRead);
 
                 // Pass the serial characters to the observer before
                 // passing them to the main thread.
