@@ -84,5 +84,23 @@ namespace TangoUI.Tests
                 lPort.Close();
             }
         }
+
+        [Fact]
+        public void BpPacketBufferClearedDuringProcessingHandsOnTheNextPackets()
+        {
+            ElsaFen.BpControl.smiRoundRobinPacketBuffer lBuffer = new ElsaFen.BpControl.smiRoundRobinPacketBuffer("BP", 64);
+            lBuffer.ClearBuffer();
+            lBuffer.WriterStartNewPacket(0x41);
+            lBuffer.WriterPacketComplete();
+            lBuffer.WriterStartNewPacket(0x42);
+            lBuffer.WriterPacketComplete();
+
+            lBuffer.ReaderPacketProcessed();
+
+            int lStart, lCount;
+            Assert.False(lBuffer.ReaderIsPacketToProcess(out lStart, out lCount));
+            Assert.True(lBuffer.ReaderIsPacketToProcess(out lStart, out lCount));
+            Assert.Equal(0x41, lBuffer.buffer[lStart + 1]);
+        }
     }
 }

@@ -204,9 +204,9 @@ namespace ElsaFen.BpControl
                         // Steps over the length byte and payload to the next packet.
                         readerStartIndex = GetOffsetIndex(readerStartIndex, readerPacketCount + 1);
                     }
-                    // The reader has reached the slot the writer is filling, so no complete packet
-                    // is left.
-                    if (readerStartIndex == writerCurrentPacketStartIndex)
+                    // No packet is held, or the reader has reached the slot the writer is filling,
+                    // so no complete packet is left.
+                    if ((readerStartIndex < 0) || (readerStartIndex == writerCurrentPacketStartIndex))
                     {
                         readerStartIndex = -1;
                         readerPacketCount = 0;
