@@ -19,5 +19,17 @@ namespace TangoUI.Tests
             Assert.Equal(2, lParser.GetByteFromBuf(1));
             Assert.Equal(0x0B, lParser.GetByteFromBuf(4));
         }
+
+        [Fact]
+        public void AddressRecordsCarryNoImageBytesAndTheEndRecordEndsAGoodLoad()
+        {
+            string lFile = Path.GetTempFileName();
+            File.WriteAllLines(lFile, new[] { ":020000040000FA", ":03000000010203F7", ":0400000500000000F7", ":00000001FF" });
+            IntelHexFileParser lParser = new IntelHexFileParser();
+
+            Assert.True(lParser.LoadHexFile(lFile));
+            Assert.Equal(2u, lParser.HexFileEndAddr);
+            Assert.Equal(new byte[] { 1, 2, 3 }, new[] { lParser.GetByteFromBuf(0), lParser.GetByteFromBuf(1), lParser.GetByteFromBuf(2) });
+        }
     }
 }

@@ -171,7 +171,7 @@ namespace ElsaFen.KadenzDKA.BootServices
         // fileName - The "Intel Hex" File will have to be opened and read into 
         //            memory
         //
-        // Returns false on a decode error, on the end of file record or when cancelled
+        // Returns false on a decode error or when cancelled
         //
         public bool LoadHexFile(string fileName)
         {
@@ -241,7 +241,7 @@ namespace ElsaFen.KadenzDKA.BootServices
             if (recType == 0x01)
             {
                 _upperSegBassAddr = 0;
-                return false;
+                return true;
             }
 
             // Extended Segment Address
@@ -252,6 +252,17 @@ namespace ElsaFen.KadenzDKA.BootServices
                 _upperSegBassAddr = (uint)((lineBytes[4] * 256 + lineBytes[5]) * 16);
                 return true;
             }
+
+            // Extended Linear Address
+            if (recType == 0x04)
+            {
+                _upperSegBassAddr = (uint)((lineBytes[4] * 256 + lineBytes[5]) << 16);
+                return true;
+            }
+
+            // Start address and other non-data records carry no image bytes
+            if (recType != 0x00)
+                return true;
 
             // Combine Segment and Address
             recStartAddress += _upperSegBassAddr;
