@@ -135,7 +135,7 @@ namespace ElsaFen
 
             try
             {
-                using (FileStream stream = new FileStream(aFilename, FileMode.Open))
+                using (FileStream stream = new FileStream(aFilename, FileMode.Open, FileAccess.Read))
                 {
                     if (stream != null)
                     {
