@@ -352,9 +352,9 @@ namespace ElsaFen
             if (smiPressureSupport.IsPressureMmHg)
             {
                 // Systolic times heart rate, shown in thousands with one decimal. E.g. 120 * 70 =
-                // 8400, plus 500 gives 8900, divided by 100 gives 89, shown as "8.9".
+                // 8400, plus 50 gives 8450, divided by 100 gives 84, shown as "8.4".
                 int mult = this.FSystolic * this.FHeartRate;
-                mult += 500;
+                mult += 50;
                 parts = mult / 100;
             }
             else
@@ -364,7 +364,7 @@ namespace ElsaFen
                 parts = mult / 100;
             }
 
-            // parts holds tenths: 89 splits into 89 / 10 = 8 and 89 % 10 = 9.
+            // parts holds tenths: 84 splits into 84 / 10 = 8 and 84 % 10 = 4.
             return(string.Format("{0}.{1}", parts / 10, parts % 10));
         }
     }
