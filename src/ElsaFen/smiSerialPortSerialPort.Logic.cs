@@ -43,12 +43,13 @@ namespace ElsaFen
 
         #region Constructor
         /// <summary>
-        /// This constructor never calls Initialize. The events are not hooked up and the timeouts,
-        /// buffer sizes, handshake and encoding keep the SerialPort defaults.
+        /// This constructor calls Initialize like the others, so the events are hooked up and the
+        /// timeouts, buffer sizes, handshake and encoding are set.
         /// </summary>
         public smiSerialPortSerialPort(IContainer container)
         {
             this.FSerialPort = new System.IO.Ports.SerialPort(container);
+            Initialize();
         }
 
         /// <summary>
