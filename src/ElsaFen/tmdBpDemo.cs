@@ -27,6 +27,7 @@ namespace ElsaFen
 
         object FLockObjectInputBuffer = new Object();
         List<byte> FInBuffer = new List<byte>(200);
+        int FInBufferAddedCount;
 
         bool FIsPumpRunning;
         bool FIsSysOnly;
@@ -385,6 +386,7 @@ namespace ElsaFen
                 // 256.
                 ch = (byte)(0x100 - checksum);
                 FInBuffer.Add(ch);
+                FInBufferAddedCount += aReply.Length + 3;
             }
         }
 
@@ -1097,7 +1099,8 @@ namespace ElsaFen
 
         /// <summary>
         /// Runs on a timer thread. Handlers read the input buffer under the same lock, and whatever
-        /// they leave unread is cleared afterwards.
+        /// they leave unread of the earlier replies is cleared afterwards; replies queued by the
+        /// handler itself are kept.
         /// </summary>
         private void DoBpResponse(object state)
         {
@@ -1105,8 +1108,10 @@ namespace ElsaFen
             {
                 lock (FLockObjectInputBuffer)
                 {
+                    int addedBefore = FInBufferAddedCount;
                     DataReceived(this, null);
-                    FInBuffer.Clear();
+                    int addedDuring = FInBufferAddedCount - addedBefore;
+                    FInBuffer.RemoveRange(0, Math.Max(0, FInBuffer.Count - addedDuring));
                 }
             }
         }
