@@ -10,11 +10,21 @@ namespace NativeCode
 		/// <summary>
 		/// The locale takes a ulong parameter, and any failure code is read through SetLastError.
 		/// </summary>
+		public static bool SetUserDefaultLCID(ulong Locale)
+		{
+			return SetUserDefaultLCIDNative((uint)Locale);
+		}
+
 		[System.Runtime.InteropServices.DllImport("coredll.dll", EntryPoint="SetUserDefaultLCID", SetLastError=true)]
-		public static extern bool SetUserDefaultLCID(ulong Locale);
+		private static extern bool SetUserDefaultLCIDNative(uint Locale);
+
+		public static bool SetUserDefaultUILanguage(ulong Language)
+		{
+			return SetUserDefaultUILanguageNative((ushort)Language);
+		}
 
 		[System.Runtime.InteropServices.DllImport("coredll.dll", EntryPoint="SetUserDefaultUILanguage", SetLastError=true)]
-		public static extern bool SetUserDefaultUILanguage(ulong Language);
+		private static extern bool SetUserDefaultUILanguageNative(ushort Language);
 
 		public static uint WM_WININICHANGE = 0x001A;
 		/// <summary>
