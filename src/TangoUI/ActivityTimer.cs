@@ -18,6 +18,7 @@ namespace TangoUI {
             const Int32 POWER_STATE_ON = 0x00010000;   // On state
             const Int32 POWER_STATE_OFF = 0x00020000;  // No power, screen is off
             const Int32 POWER_STATE_SUSPEND = 0x00200000;     // Suspend state
+            const Int32 POWER_STATE_USERIDLE = 0x01000000;    // User idle state, backlight off
             const Int32 POWER_FORCE = 0x00001000;
 
             [DllImport("coredll.dll")]
@@ -44,7 +45,7 @@ namespace TangoUI {
             }
 
             static public void TurnOffBackLight() {
-                SetSystemPowerState(null, POWER_STATE_OFF, POWER_FORCE);
+                SetSystemPowerState(null, POWER_STATE_USERIDLE, POWER_FORCE);
             }
 
             public void StartTimer() {
