@@ -211,6 +211,11 @@ namespace TangoUI
 	            FSerialPort.BaudRate = 9600;
 	        }
 
+            if (!FSerialPort.IsOpen)
+            {
+                FSerialPort.Open();
+            }
+
             // Two copies of the command are written before the wait. Any 0x50 among the replies
             // counts as success.
             FSerialPort.Write(smiCommandConstants.cCommandEnterBootloadMode, 0, smiCommandConstants.cCommandEnterBootloadMode.Length);
