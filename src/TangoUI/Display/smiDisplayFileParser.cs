@@ -321,7 +321,7 @@ namespace TangoUI.Display
 		{
 			smiDisplayPage aPageDisplay = new smiDisplayPage(aBackgroundBrush, aBounds);
 
-			using (TextReader aMemStream = new StreamReader(File.Open(aFilename, FileMode.Open)))
+			using (TextReader aMemStream = new StreamReader(File.Open(aFilename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
 			{
 				string aDirectory = Path.GetDirectoryName(aFilename);
 				string aLineText;
