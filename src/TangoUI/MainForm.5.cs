@@ -753,7 +753,7 @@ namespace TangoUI
             FSpO2Control.SetOnInitialSpO2Reading(DoOnInitialSpO2Reading);
           }
 
-          if (Program.FStressSystem.HasReceivedCommand)
+          if (null != Program.FStressSystem && Program.FStressSystem.HasReceivedCommand)
           {
             Program.FStressSystem.HasReceivedCommand = false;
             RestartUserActivityTimer();
