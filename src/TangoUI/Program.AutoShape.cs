@@ -386,7 +386,7 @@ namespace TangoUI
 
                 if (aWantAllow)
                 {
-                    key2.DeleteValue( @"ExclusionList");
+                    key2.DeleteValue( @"ExclusionList", false);
                 }
             }
         } // SetRegistryAllowUsbAutoCopyRun
