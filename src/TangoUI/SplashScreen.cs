@@ -20,7 +20,7 @@ namespace TangoUI
         private System.ComponentModel.IContainer components;
         /// <summary>
         /// Static, so the bitmap is loaded once and shared by all splash instances; closing
-        /// disposes it but leaves the field set, so it is not reloaded.
+        /// disposes it and clears the field, so the next paint reloads it.
         /// </summary>
         private static Bitmap backgroundBmp = null;
         public bool FIsVerboseProgress = false;
@@ -161,7 +161,11 @@ namespace TangoUI
 
         private void SplashScreen_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            backgroundBmp.Dispose();
+            if (backgroundBmp != null)
+            {
+                backgroundBmp.Dispose();
+                backgroundBmp = null;
+            }
         }
 
         protected override void Dispose(bool disposing)
