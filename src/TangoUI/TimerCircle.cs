@@ -144,9 +144,10 @@ namespace TangoUI
                 else
                 {
                     
-                    // From 225 degrees on, the whole right half is filled first. The polygon below
-                    // only covers the left half.
-                    wGraphics.FillRectangle(_brushTimerCircleFill, _points[0].X, 0, _rectangleTimerCircleIntermediate.Width - _points[0].X, _rectangleTimerCircleIntermediate.Height);
+                    // From 225 degrees on, the whole right half is filled first when fill is wanted.
+                    // The polygon below only covers the left half.
+                    if (aWantFill)
+                      wGraphics.FillRectangle(_brushTimerCircleFill, _points[0].X, 0, _rectangleTimerCircleIntermediate.Width - _points[0].X, _rectangleTimerCircleIntermediate.Height);
 
                     if (aDegrees < 45 * 7)
                     {
