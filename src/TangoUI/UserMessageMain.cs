@@ -119,11 +119,15 @@ namespace TangoUI
          {
             FPrompt = value;
             // Only prompts containing the \c marker get parsed lines; otherwise FDisplayLines
-            // keeps whatever it held before.
+            // is cleared.
             if (!string.IsNullOrEmpty(FPrompt) && 0 <= FPrompt.IndexOf(@"\c"))
             {
                FDisplayLines = ParseDisplayLines(FPrompt);
             }  // end if special characters found
+            else
+            {
+               FDisplayLines = null;
+            }
          }
 
       }  // end property Prompt
