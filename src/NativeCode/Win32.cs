@@ -189,6 +189,9 @@ namespace NativeCode
 		[System.Runtime.InteropServices.DllImport("coredll.dll", EntryPoint="SetThreadPriority")]
 		public static extern bool SetThreadPriority(IntPtr aThreadHandle, ThreadPriority aThreadPriority);
 
+		[System.Runtime.InteropServices.DllImport("coredll.dll", EntryPoint="GetThreadPriority")]
+		public static extern ThreadPriority GetThreadPriority(IntPtr aThreadHandle);
+
 		[System.Runtime.InteropServices.DllImport("coredll.dll", EntryPoint="SuspendThread")]
 		public static extern uint SuspendThread(IntPtr hThread);
 

@@ -23,6 +23,8 @@ namespace TangoUI
 
         private readonly int FMaxCount;
 
+        private readonly object FLock = new object();
+
         /// <summary>
         /// Runs on a pool thread; it shortens the time slice and lowers priority so file writes do
         /// not hold up the UI.
@@ -35,22 +37,37 @@ namespace TangoUI
             {	// set own thread priority:
                 IntPtr tThisThread = NativeCode.Win32.GetCurrentThread();
                 UInt32 tOriginal = NativeCode.Win32.CeGetThreadQuantum(tThisThread);
-                // The quantum is only ever lowered to 25, never raised.
+                NativeCode.Win32.ThreadPriority tOriginalPriority = NativeCode.Win32.GetThreadPriority(tThisThread);
+                // The quantum is only ever lowered to 25, and is put back to its original value afterwards.
                 if(tOriginal > 25u) NativeCode.Win32.CeSetThreadQuantum(tThisThread, 25u);
                 NativeCode.Win32.SetThreadPriority(tThisThread, NativeCode.Win32.ThreadPriority.THREAD_PRIORITY_LOWEST);
 
-                BpHistoryPersistence.Save(tHistory);
+                try
+                {
+                    lock (tHistory.FLock)
+                    {
+                        BpHistoryPersistence.Save(tHistory);
+                    }
+                }
+                finally
+                {
+                    if(tOriginal > 25u) NativeCode.Win32.CeSetThreadQuantum(tThisThread, tOriginal);
+                    NativeCode.Win32.SetThreadPriority(tThisThread, tOriginalPriority);
+                }
             }
         }
 
         public void Add(smiBpReading aBpReading)       
 		{
+            lock (FLock)
+            {
             FBpHistory.Add(aBpReading);
             // Only one reading is removed at a time, which is enough because Add grows the list by
             // one.
             if (FBpHistory.Count > FMaxCount)
             {
                 FBpHistory.RemoveAt(0);
+            }
             }
 
             // Save Blood Pressure History:
@@ -77,14 +94,20 @@ namespace TangoUI
 		******************************************************************/
 		public void Clear()
 		{	// Clear the blood pressure history:
+			lock (FLock)
+			{
 			FBpHistory.Clear();      
 			// With an empty list Save deletes the whole results directory.
 			BpHistoryPersistence.Save(this);
+			}
 		}
 
         public void Resave()
         {
+			lock (FLock)
+			{
 			BpHistoryPersistence.Save(this);
+			}
         }
 
 		public int MaxCount  { get { return FMaxCount; } }

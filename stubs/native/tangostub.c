@@ -80,6 +80,7 @@ int SetSystemMemoryDivision(int aStorePages) { return 1; }
 unsigned CeGetThreadQuantum(void *aThread) { return 100; }
 int CeSetThreadQuantum(void *aThread, unsigned aTime) { return 1; }
 int SetThreadPriority(void *aThread, int aPriority) { return 1; }
+int GetThreadPriority(void *aThread) { return 0; }
 int AddFontResource(const char *aFileName) { return 1; }
 void SystemIdleTimerReset(void) { }
 int SetSystemPowerState(const char *aState, int aFlags, int aOptions) { return 0; }
