@@ -41,12 +41,14 @@ namespace TangoUI
 
 
 		/// <summary>
-		/// Only this constructor leaves DataReceived and ErrorReceived unsubscribed from the inner
-		/// demo port, so events raised there never reach this wrapper's handlers.
+		/// Like the other constructors, subscribes to DataReceived and ErrorReceived on the inner
+		/// demo port so events raised there reach this wrapper's handlers.
 		/// </summary>
 		public smiSerialPortBpDemo(System.ComponentModel.IContainer container)
 		{
 			this.FSerialPort = new tmdBpDemo(container);
+			this.FSerialPort.DataReceived += new SerialDataReceivedEventHandler(this.DoDataReceived);
+			this.FSerialPort.ErrorReceived += new SerialErrorReceivedEventHandler(this.DoErrorReceived);
 		}
 
 
