@@ -245,6 +245,7 @@ namespace TangoUI
             else
                 tmdDrawingSupport.DrawLabel(FDisplayGvSelectedSystolic);
             Program.FOffscreen.RefreshBackground(FDisplayGvSelectedDiastolic.Bounds);
+            FDisplayGvSelectedDiastolic.Text = String.Empty;
             // For a systolic-only reading the diastolic area is cleared but left empty.
             if (!aBp.IsSysOnly)
             {
