@@ -56,7 +56,7 @@ namespace TangoUI
                 OnUserMessageEnter(FUserMessage);
                 // The enter callback may choose the initial selection on the message, so the menu
                 // cursor is synced to it afterwards.
-                CurrentIndex = FUserMessage.CurrentIndex;
+                if (FUserMessage != null) CurrentIndex = FUserMessage.CurrentIndex;
             }
         }
 
