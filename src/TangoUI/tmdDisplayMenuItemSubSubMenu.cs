@@ -150,8 +150,9 @@ namespace TangoUI
         {
             // Moves 11 rows, e.g. index 0 becomes 11.
             FCurrentIndex = CurrentIndex + (cPageSize -1); // Scroll one page.
-            // Capped at Count-6; with fewer than 6 entries this makes the index negative.
+            // Capped at Count-6, and never below 0.
             if (FCurrentIndex >= Count()-6) FCurrentIndex = Count() - 6; // Bound it.
+            if (FCurrentIndex < 0) FCurrentIndex = 0; // Bound it.
         }
         
         /// <summary>
