@@ -129,7 +129,7 @@ namespace TangoUI
 				{ 
 				StoreBpReading(new ElsaFen.BpControl.smiBpReading());
 
-				SendToWorld(0, (uint)FGoodReadingResponse.Length, FGoodReadingResponse);
+				SendToWorld(0, (uint)FBadReadingResponse.Length, FBadReadingResponse);
 				}
 			}
 		}

@@ -153,6 +153,7 @@ namespace TangoUI.Tests
                 // On any link but USB the reading goes out with bit 7 set; the 7N2 framing drops it
                 string lReply = Feed(p, "TU");
                 Assert.Equal("p0078 0050 /q", new string(Array.ConvertAll(lReply.ToCharArray(), c => (char)(c & 0x7F))));
+                Assert.Equal("-sM", NewBp(p, Reading(0, 0, 0, 2)));
             });
         }
 
