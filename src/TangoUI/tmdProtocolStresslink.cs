@@ -13,10 +13,10 @@ namespace TangoUI
         private byte[] FCurrentBp = new byte[15];
         private byte[] FTextBpDone = { (byte) 'M', (byte) 'O', (byte)'s'};
         /// <summary>
-        /// Only two placeholders are filled; the third argument passed in StoreBpReading is never
-        /// written, e.g. 120 and 80 give "\x06p120 080/".
+        /// Fills systolic, diastolic and the quality digit passed in StoreBpReading, e.g. 120, 80
+        /// and 0 give "\x06p120 080/R0/".
         /// </summary>
-        private readonly string FMarquetteFormatGoodBp = "\x06p{0:d3} {1:d3}/";
+        private readonly string FMarquetteFormatGoodBp = "\x06p{0:d3} {1:d3}/R{2}/";
         private readonly byte[] FAsciiAck = { (byte)0x06 };
         private readonly byte[] FAsciiNak = { (byte)0x15 };
 

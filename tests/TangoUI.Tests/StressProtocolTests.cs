@@ -139,7 +139,7 @@ namespace TangoUI.Tests
             OnBpScreen(f =>
             {
                 Assert.Equal("MOs", NewBp(p, Reading(120, 80, 72, 1)));
-                Assert.Equal("\x06p120 080/\x15", Feed(p, "TX"));
+                Assert.Equal("\x06p120 080/R0/\x15", Feed(p, "TX"));
             });
         }
 
