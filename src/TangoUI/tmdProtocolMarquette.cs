@@ -14,7 +14,7 @@ namespace TangoUI
         byte[] FCurrentBp = new byte[15];
         readonly int cMaxAllowableCharactersToProcess = 5;
 
-        readonly string FMarquetteFormatGoodBp = "p{0:d3} {1:d3}/";
+        readonly string FMarquetteFormatGoodBp = "p{0:d3} {1:d3}/R{2}/";
 
         string ProductVersion = "ElsaFen TangoM2 V";
 
@@ -110,7 +110,7 @@ namespace TangoUI
             string totalString;
             int marquetteQuality = GetMarquetteBpQuality(aBp);
 
-            // For example, systolic 120 and diastolic 80 give "p120 080/". With d3 a value is
+            // For example, systolic 120 and diastolic 80 give "p120 080/R0/". With d3 a value is
             // padded to three digits but never cut, so 1000 takes four.
             if (IsGoodBp(aBp))
                 totalString = string.Format(this.FMarquetteFormatGoodBp, aBp.SystolicReading.RawValue, aBp.DiastolicReading.RawValue, marquetteQuality);

@@ -127,7 +127,7 @@ namespace TangoUI.Tests
             {
                 Assert.Equal("p000 000/R9/", Feed(p, "T"));
                 Assert.Equal("MOs", NewBp(p, Reading(120, 80, 72, 1)));
-                Assert.Equal("p120 080/", Feed(p, "UT"));
+                Assert.Equal("p120 080/R0/", Feed(p, "UT"));
                 Assert.StartsWith("ElsaFen TangoM2 V", Feed(p, "V"));
             });
         }
