@@ -238,7 +238,7 @@ namespace TangoUI
 					{
 						count = 10;
 					}
-					FSerialPort.Read(buffer, 0, count);
+					count = FSerialPort.Read(buffer, 0, count);
 					for (int i = 0; i < count; i++)
 					{
 						if (buffer[i] == cEnterBootloaderResultByte)
@@ -429,7 +429,7 @@ namespace TangoUI
 					{
 						count = 10;
 					}
-					FSerialPort.Read(buffer, 0, count);
+					count = FSerialPort.Read(buffer, 0, count);
 					for (int i = 0; i < count; i++)
 					{
 						received.Add(buffer[i]);

@@ -141,7 +141,7 @@ namespace TangoUI
             byte[] lBytes = new byte[lByteCount];
             // Zero bytes waiting still gives a zero-length array, so OnReceiveData can be called
             // with a count of 0.
-            lPort.Read(lBytes, 0, lByteCount);
+            lByteCount = lPort.Read(lBytes, 0, lByteCount);
 
             if (OnTransformReceiveData != null)
             {

@@ -120,7 +120,7 @@ namespace ElsaFen.BpControl
                     lByteCount = FReceiveBufferSize - FNextBufferIndex;
                 }
 
-                lPort.Read(FReceiveBuffer, FNextBufferIndex, lByteCount);
+                lByteCount = lPort.Read(FReceiveBuffer, FNextBufferIndex, lByteCount);
 
                 FNextBufferIndex = FNextBufferIndex + lByteCount;
 
