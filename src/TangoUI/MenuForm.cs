@@ -1014,7 +1014,7 @@ namespace TangoUI
                     string[] lSplitDescription;
                     string lPath;
                     string lSessionPath;
-                    lTextReader = new StreamReader(File.Open(lTitleFile, System.IO.FileMode.Open));
+                    lTextReader = new StreamReader(File.Open(lTitleFile, System.IO.FileMode.Open, System.IO.FileAccess.Read));
                     using (lTextReader)
                     {
                         while ((lLine = lTextReader.ReadLine()) != null)

@@ -317,7 +317,7 @@ namespace TangoUI
                     string ToName = Path.Combine(aDestDirInfo.FullName, aFile.Name);
                     int TargetFileSize = GetTargetFileSize(aFileList, aFile.Name);
 
-                    using (GZipInputStream Input = new GZipInputStream(File.Open(FromName, FileMode.Open)))
+                    using (GZipInputStream Input = new GZipInputStream(File.Open(FromName, FileMode.Open, FileAccess.Read)))
                     {
                         int BytesToCopy = cBufferSize;
                         byte[] Buffer = new byte[cBufferSize];
@@ -771,7 +771,7 @@ namespace TangoUI
             string Result = string.Empty;
             if (File.Exists(aFilename))
             {
-                using (TextReader Reader = new StreamReader(File.Open(aFilename, FileMode.Open)))
+                using (TextReader Reader = new StreamReader(File.Open(aFilename, FileMode.Open, FileAccess.Read)))
                 {
                     string Line;
 
