@@ -650,16 +650,16 @@ namespace ElsaFen
             // this sample buffer covers, 57 × 25 = 1425 ms.
             if (aCurrentTickCount >= FNextHeartBeatTickCount)
             {
-                UInt32 diffTimeMountics = aCurrentTickCount - FNextHeartBeatTickCount;
-                UInt32 heartBeatIntervals = (UInt32)(diffTimeMountics / FHeartBeatPeriod);
+                UInt32 diffTickCount = aCurrentTickCount - FNextHeartBeatTickCount;
+                UInt32 heartBeatIntervals = (UInt32)(diffTickCount / FHeartBeatPeriod);
                 UInt32 nextHeartBeatTickCount =
                     FNextHeartBeatTickCount + (UInt32)(heartBeatIntervals * FHeartBeatPeriod);
 
                 if (aCurrentTickCount > nextHeartBeatTickCount)
                 {
-                    diffTimeMountics = aCurrentTickCount - nextHeartBeatTickCount;
+                    diffTickCount = aCurrentTickCount - nextHeartBeatTickCount;
 
-                    if (diffTimeMountics < timingSpan)
+                    if (diffTickCount < timingSpan)
                     {
                         FIsEcgFlash = true;
                         FBeatCount++;
@@ -667,7 +667,7 @@ namespace ElsaFen
                             (FCurrentPressure >= FDiastolic)
                             && (FCurrentPressure <= FSystolic);
 
-                        int pulseIndex = (int)(diffTimeMountics / cDataPeriod);
+                        int pulseIndex = (int)(diffTickCount / cDataPeriod);
                         // Clamped so that the five-sample pulse written below stays inside the
                         // buffer.
                         if (pulseIndex > (FDataBuffer.Length - 5))

@@ -552,20 +552,20 @@ namespace TangoUI
               // little wider than the new trace needs.
               lGraphSetSize += 2;
 
-              IntPtr lDesktopWindowHandle = Program.FOffscreen.GetGraphicsMainBufferHdc();
+              IntPtr lBufferHdc = Program.FOffscreen.GetGraphicsMainBufferHdc();
               // 0x00CC0020 = SRCCOPY
               Win32Graphics.BitBlt(
-                lDesktopWindowHandle,
+                lBufferHdc,
                 FScreen.GraphLeft,
                 FScreen.GraphTop,
                 FScreen.GraphWidth - lGraphSetSize,
                 FScreen.GraphHeight,
-                lDesktopWindowHandle,
+                lBufferHdc,
                 FScreen.GraphLeft + lGraphSetSize,
                 FScreen.GraphTop,
                 0x00CC0020u);
               // The HDC must be released before the buffer's Graphics object draws again below.
-              Program.FOffscreen.ReleaseGraphicsMainBufferHdc(ref lDesktopWindowHandle);
+              Program.FOffscreen.ReleaseGraphicsMainBufferHdc(ref lBufferHdc);
 
               int lGraphRight = FScreen.GraphLeft + FScreen.GraphWidth - 1;
 

@@ -1612,9 +1612,9 @@ namespace TangoUI
                 {
                     lNewClassAsString = "Serial_Class" + '\0';
                 }
-                fixed (char* Lszlist = lNewClassAsString)
+                fixed (char* lClassName = lNewClassAsString)
                 {
-                    if (TangoHwSupport.FALSE != TangoHwSupport.UsbChangeClient(lPtr, Lszlist))
+                    if (TangoHwSupport.FALSE != TangoHwSupport.UsbChangeClient(lPtr, lClassName))
                     {
                         Program.EndMenus();
                     }

@@ -399,10 +399,10 @@ namespace TangoUI
                                         {
                                             int lIndex1 = 5;
 
-                                            int lDamLighting;
-                                            if (ParseNumber(FCommandBuffer, FNextCommandCharacterIndex, ref lIndex1, out lDamLighting) &&
-                                                (0 <= lDamLighting) &&
-                                                (100 >= lDamLighting))
+                                            int lBrightness;
+                                            if (ParseNumber(FCommandBuffer, FNextCommandCharacterIndex, ref lIndex1, out lBrightness) &&
+                                                (0 <= lBrightness) &&
+                                                (100 >= lBrightness))
                                             {
                                                 lIndex1++; // Skip over parameter separator
 
@@ -412,7 +412,7 @@ namespace TangoUI
                                                     (255 >= lLcdControl))
                                                 {
                                                     lCommandRecognized = true;
-                                                    Program.FMainForm.SetBrightness(lDamLighting);
+                                                    Program.FMainForm.SetBrightness(lBrightness);
                                                     Program.FMainForm.SetLcdControl((0 != (lLcdControl & 0x04)),
                                                                                     (0 != (lLcdControl & 0x01)),
                                                                                     (0 != (lLcdControl & 0x02)));
@@ -519,17 +519,17 @@ namespace TangoUI
                                     case (byte)'S':
                                         if (IsElsaFenOtherCommandMatch(FTxtDebugSetUsb, (byte[])FCommandBuffer, 7))
                                         {
-                                            string test = FAsciiEncoding.GetString(FCommandBuffer, 7, 3);
+                                            string lUsbClass = FAsciiEncoding.GetString(FCommandBuffer, 7, 3);
 
-                                            if (string.Compare("ACT", test) == 0)
+                                            if (string.Compare("ACT", lUsbClass) == 0)
                                             {
                                                 lCommandRecognized = Program.FMainForm.StressSystemSetUsbForActiveSynch();
                                             }
-                                            else if (string.Compare("COM", test) == 0)
+                                            else if (string.Compare("COM", lUsbClass) == 0)
                                             {
                                                 lCommandRecognized = Program.FMainForm.StressSystemSetUsbForVirtualSerialPort();
                                             }
-                                            else if (string.Compare("STO", test) == 0)
+                                            else if (string.Compare("STO", lUsbClass) == 0)
                                             {
                                                 lCommandRecognized = Program.FMainForm.StressSystemSetUsbForMassStorage();
                                             }
@@ -582,34 +582,34 @@ namespace TangoUI
                                                             (0 <= lHeartRate) &&
                                                             (999 >= lHeartRate))
                                                         {
-                                                            int[] lRawRendering = new int[8];
-                                                            bool lRenderingDataValid = false;
-                                                            for (int lRenderingIndex = 0; lRenderingIndex < 8; lRenderingIndex++)
+                                                            int[] lTestCodes = new int[8];
+                                                            bool lIsTestCodeInvalid = false;
+                                                            for (int lTestCodeIndex = 0; lTestCodeIndex < 8; lTestCodeIndex++)
                                                             {
-                                                                if (ParseHexNumber(FCommandBuffer, FNextCommandCharacterIndex, ref lIndex1, out lRawRendering[lRenderingIndex]) &&
-                                                                    (0 <= lRawRendering[lRenderingIndex]) &&
-                                                                    (0xFF >= lRawRendering[lRenderingIndex]))
+                                                                if (ParseHexNumber(FCommandBuffer, FNextCommandCharacterIndex, ref lIndex1, out lTestCodes[lTestCodeIndex]) &&
+                                                                    (0 <= lTestCodes[lTestCodeIndex]) &&
+                                                                    (0xFF >= lTestCodes[lTestCodeIndex]))
                                                                 {
                                                                 }
                                                                 else
                                                                 {
-                                                                    lRenderingDataValid = true;
+                                                                    lIsTestCodeInvalid = true;
                                                                     break;
                                                                 }
-                                                            } // for (int lRenderingIndex = 0; lRenderingIndex < 8; lRenderingIndex++)
-                                                            if (!lRenderingDataValid)
+                                                            } // for (int lTestCodeIndex = 0; lTestCodeIndex < 8; lTestCodeIndex++)
+                                                            if (!lIsTestCodeInvalid)
                                                             {
                                                                 lCommandRecognized = true;
 
                                                                 // Parse an optional stop value
-                                                                int lStopCompression;
-                                                                if (!ParseNumber(FCommandBuffer, FNextCommandCharacterIndex, ref lIndex1, out lStopCompression) ||
-                                                                    (0 > lStopCompression) ||
-                                                                    (16384 < lStopCompression))
+                                                                int lVsnr;
+                                                                if (!ParseNumber(FCommandBuffer, FNextCommandCharacterIndex, ref lIndex1, out lVsnr) ||
+                                                                    (0 > lVsnr) ||
+                                                                    (16384 < lVsnr))
                                                                 {
-                                                                    lStopCompression = 0;
+                                                                    lVsnr = 0;
                                                                 }
-                                                                Program.FMainForm.SetTestBp(lSystolic, lDiastolic, lMean, lHeartRate, lRawRendering, lStopCompression);
+                                                                Program.FMainForm.SetTestBp(lSystolic, lDiastolic, lMean, lHeartRate, lTestCodes, lVsnr);
                                                             }
                                                         }
                                                     }

@@ -86,14 +86,14 @@ namespace TangoUI
 						if (0 < aHeight && lResizeContainer.Height > aHeight)
 						{
 								// This is the size that makes the measured height fit aHeight.
-								float lloatTempSize = CalcNewSize(aBaseFont.Size, lResizeContainer.Height, aHeight);
+								float lHeightFitFontSize = CalcNewSize(aBaseFont.Size, lResizeContainer.Height, aHeight);
 
 								// ...and if we've not specified a new base font size, or we're changing to a base font size
 								// lower than we determined above when checking for the width...
-								if (1 >= lFontSize || (lFontSize > lloatTempSize))
+								if (1 >= lFontSize || (lFontSize > lHeightFitFontSize))
 								{
 										// ...then set the font to the new calculated size.
-										lFontSize = lloatTempSize;
+										lFontSize = lHeightFitFontSize;
 								}
 						}
 						// A size of zero means neither dimension overflowed.
@@ -572,12 +572,12 @@ namespace TangoUI
 								IntPtr oldBrush = NativeCode.Win32Graphics.SelectObject(mainMemDcHdc, newBrush);
 								NativeCode.Win32Graphics.RoundRect(mainMemDcHdc, FInfoMesssageBounds.Left, FInfoMesssageBounds.Top, FInfoMesssageBounds.Width, FInfoMesssageBounds.Height, cRoundRectCornerDiameter, cRoundRectCornerDiameter);
 
-								IntPtr clearPen = NativeCode.Win32Graphics.CreateSolidBrush(borderColor);
-								NativeCode.Win32Graphics.SelectObject(mainMemDcHdc, clearPen);
+								IntPtr borderBrush = NativeCode.Win32Graphics.CreateSolidBrush(borderColor);
+								NativeCode.Win32Graphics.SelectObject(mainMemDcHdc, borderBrush);
 								NativeCode.Win32Graphics.RoundRect(mainMemDcHdc, FInfoMesssageBounds.Left, FInfoMesssageBounds.Top + 18, FInfoMesssageBounds.Width, FInfoMesssageBounds.Height, cRoundRectCornerDiameter, cRoundRectCornerDiameter);
 								NativeCode.Win32Graphics.SelectObject(mainMemDcHdc, oldBrush);
 								NativeCode.Win32Graphics.DeleteObject(newBrush);
-								NativeCode.Win32Graphics.DeleteObject(clearPen);
+								NativeCode.Win32Graphics.DeleteObject(borderBrush);
 						}
 						finally
 						{

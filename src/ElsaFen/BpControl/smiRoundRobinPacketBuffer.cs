@@ -194,10 +194,10 @@ namespace ElsaFen.BpControl
 
         public void ReaderPacketProcessed()
         {
-            int tempDeubgUnprocessedPacketCount = Interlocked.Decrement(ref unprocessedPacketCount);
+            int remainingPacketCount = Interlocked.Decrement(ref unprocessedPacketCount);
             lock (lockReaderStartIndex) // lock position 3 in 3
             {
-                if (tempDeubgUnprocessedPacketCount > 0)
+                if (remainingPacketCount > 0)
                 {
                     if (readerStartIndex >= 0)
                     {

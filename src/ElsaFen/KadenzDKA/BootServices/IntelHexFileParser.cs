@@ -100,7 +100,7 @@ namespace ElsaFen.KadenzDKA.BootServices
         // Buffer to keep Hex Image
         private List<byte> _hexFileDataBuf;
 
-        private uint _upperSegBassAddr;
+        private uint _upperSegBaseAddr;
 
         // Addresses stored in Hex file
         private uint _hexFileStartAddr;
@@ -240,7 +240,7 @@ namespace ElsaFen.KadenzDKA.BootServices
             // EOF Record
             if (recType == 0x01)
             {
-                _upperSegBassAddr = 0;
+                _upperSegBaseAddr = 0;
                 return true;
             }
 
@@ -249,14 +249,14 @@ namespace ElsaFen.KadenzDKA.BootServices
             {
                 // The segment value is shifted left by 4 bits: 0x1000 gives a base of 0x10000 for
                 // the records that follow.
-                _upperSegBassAddr = (uint)((lineBytes[4] * 256 + lineBytes[5]) * 16);
+                _upperSegBaseAddr = (uint)((lineBytes[4] * 256 + lineBytes[5]) * 16);
                 return true;
             }
 
             // Extended Linear Address
             if (recType == 0x04)
             {
-                _upperSegBassAddr = (uint)((lineBytes[4] * 256 + lineBytes[5]) << 16);
+                _upperSegBaseAddr = (uint)((lineBytes[4] * 256 + lineBytes[5]) << 16);
                 return true;
             }
 
@@ -265,7 +265,7 @@ namespace ElsaFen.KadenzDKA.BootServices
                 return true;
 
             // Combine Segment and Address
-            recStartAddress += _upperSegBassAddr;
+            recStartAddress += _upperSegBaseAddr;
 
                         // Data Records
             for (int i = 0; i < recDataLen; i++)
