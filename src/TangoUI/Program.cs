@@ -901,8 +901,7 @@ namespace TangoUI
         {
             try
             {
-                int lTransparentMode = TangoHwSupport.TangoInit();
-                FStartupStatus = lTransparentMode;
+                FStartupStatus = TangoHwSupport.TangoInit();
 
                 TangoHwSupport.BeeperStop();
 

@@ -208,8 +208,7 @@ namespace TangoUI
     {
         /// <summary>
         /// Holds the reading reply, so the constructor fills it with a blank reading and the
-        /// version with the version line; the two local names are swapped relative to their
-        /// contents.
+        /// version with the version line.
         /// </summary>
         private byte[] FCurrentBp;
         private byte[] FProtocolVersion;
@@ -226,11 +225,9 @@ namespace TangoUI
         public tmdProtocolBosotron2() :
             base()
         {
-            String tProtocolVersion = "Nr.00, SYST:     mmHg , DIAST:     mmHg ,PULS:   6/min\r\n";
-            FCurrentBp = System.Text.Encoding.ASCII.GetBytes( tProtocolVersion );
+            FCurrentBp = System.Text.Encoding.ASCII.GetBytes( "Nr.00, SYST:     mmHg , DIAST:     mmHg ,PULS:   6/min\r\n" );
 
-            String tCurrentBp = "bosotron 2 Vers. 07\r\n";
-            FProtocolVersion = System.Text.Encoding.ASCII.GetBytes( tCurrentBp );
+            FProtocolVersion = System.Text.Encoding.ASCII.GetBytes( "bosotron 2 Vers. 07\r\n" );
 
         }
 
@@ -274,9 +271,7 @@ namespace TangoUI
         // Bosotron2 QualityCode: always reported as 0 (no error).
         private int GetBosotron2QualityCode(smiBpReading aBp)
         {
-            int tCode = 0;
-
-            return tCode;
+            return 0;
         }
 
         private int StoreBpReading(smiBpReading aBp)

@@ -648,8 +648,7 @@ namespace TangoUI
         //Sends back a byte indicating the BP quality (0=good, 1=fair, 2=poor).
         private int GetElsaFenBpQuality(ElsaFen.BpControl.smiBpReading aBp)
         {
-            int lElsaFenBpQuality = 0; // good
-            return lElsaFenBpQuality;
+            return 0; // good
         }
 
         public override int ClearCurrentBpReading()

@@ -222,8 +222,7 @@ namespace TangoUI
       {
          // Rows stack upward from 25 pixels above the box bottom, each twice the normal label font
          // size tall. E.g. bottom 418, size 12: index 0 gets 418 - 25 - 24 = 369.
-         int sh = (int)(FBounds.Bottom - 25 - (aIndex + 1) * (Program.FMainForm.lblSelectionNormal.Font.Size * 2));
-         return sh;
+         return (int)(FBounds.Bottom - 25 - (aIndex + 1) * (Program.FMainForm.lblSelectionNormal.Font.Size * 2));
 
       }  // end method GetThisSelectionTop
 

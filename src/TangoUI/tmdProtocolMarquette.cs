@@ -23,8 +23,7 @@ namespace TangoUI
         /// </summary>
         public tmdProtocolMarquette()
         {
-            string imongod = "p000 000/R9/";
-            FCurrentBp = System.Text.Encoding.ASCII.GetBytes(imongod);
+            FCurrentBp = System.Text.Encoding.ASCII.GetBytes("p000 000/R9/");
         }
 
         private byte[] GetMarquetteVersionBytes()

@@ -397,9 +397,7 @@ namespace TangoUI
             get
             {
                 // Uses the clamped CurrentIndex, yet an empty list still throws here.
-                int FResult = this.FChoices[(int)this.CurrentIndex];
-
-                return FResult;
+                return this.FChoices[this.CurrentIndex];
             }
         }
         

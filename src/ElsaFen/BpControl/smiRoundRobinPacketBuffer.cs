@@ -107,9 +107,8 @@ namespace ElsaFen.BpControl
         private int WriterGetCurrentPacketOffsetIndex(int aOffset) // does not check whether the result is valid
         {
             // The +1 skips the length byte at the packet start.
-            int result = GetWriterPacketIndex(writerCurrentPacketStartIndex + 1, aOffset);
             return
-                result;
+                GetWriterPacketIndex(writerCurrentPacketStartIndex + 1, aOffset);
         }
 
         public bool ClearBuffer()
@@ -145,16 +144,14 @@ namespace ElsaFen.BpControl
 
         public int ReaderGetBufferIndex(ref int aStartIndex, ref int aOffset)
         {
-            int result = GetOffsetIndex(aStartIndex, aOffset);
             return
-                result;
+                GetOffsetIndex(aStartIndex, aOffset);
         }
 
         public int ReaderGetNextIndex(int aIndex)
         {
-            int result = GetNextIndex(aIndex);
             return
-                result;
+                GetNextIndex(aIndex);
         }
 
         public bool ReaderIsPacketToProcess(out int aPacketStartIndex, out int aPacketCount)
