@@ -63,28 +63,28 @@ namespace TangoUI
         public void AdjustTextPlacement( Graphics aGraphics, int aLabelSize )
         {
             SizeF MessageStringSize = aGraphics.MeasureString(FMessage, FMessageFont);
-            int FLastEntryTop = 0;
-            int FLeftHalf = FBounds.Right - this.MessageLeft - 10;
+            int lLastEntryTop = 0;
+            int lLeftHalf = FBounds.Right - this.MessageLeft - 10;
 
             // Only shrinks the font, never grows it, so a short message keeps its size.
-            if (MessageStringSize.Width > FLeftHalf)
+            if (MessageStringSize.Width > lLeftHalf)
             {
-                float NewSize = tmdDrawingSupport.CalcNewSize(FMessageFont.Size, MessageStringSize.Width, FLeftHalf);
+                float NewSize = tmdDrawingSupport.CalcNewSize(FMessageFont.Size, MessageStringSize.Width, lLeftHalf);
                 FMessageFont = new Font(FMessageFont.Name, NewSize, FMessageFont.Style);    // Adjusted font
                 // Measures again because the centring below must use the height at the new font
                 // size.
                 MessageStringSize = aGraphics.MeasureString(FMessage, FMessageFont);
             }
 
-            FLastEntryTop = GetThisBoxTop(Selections.Count - 1, aLabelSize);
+            lLastEntryTop = GetThisBoxTop(Selections.Count - 1, aLabelSize);
 
-            int FMessageSpace = FLastEntryTop - ((int)FBounds.Top + 25);
+            int lMessageSpace = lLastEntryTop - ((int)FBounds.Top + 25);
 
-            int FMessageMargin = FMessageSpace - (int)(MessageStringSize.Height);
+            int lMessageMargin = lMessageSpace - (int)(MessageStringSize.Height);
 
             // When text and entries overlap, the message is pinned near the top instead of being
             // centred.
-            if( FMessageMargin <= 0 )
+            if( lMessageMargin <= 0 )
             {
                 this.MessageTop = FBounds.Top + 10;
             }
@@ -92,9 +92,9 @@ namespace TangoUI
             {
                 // Half the spare height goes above the text, so it sits midway between the 25
                 // pixel top margin and the topmost entry.
-                int FTopEndofMargin = (int)FMessageMargin / 2;
+                int lTopEndofMargin = (int)lMessageMargin / 2;
 
-                this.MessageTop = FBounds.Top + 25 + FTopEndofMargin;
+                this.MessageTop = FBounds.Top + 25 + lTopEndofMargin;
             }
        
         }
@@ -108,7 +108,7 @@ namespace TangoUI
     public override void Draw( Graphics aGraphics)
     {
         SizeF MessageStringSize = aGraphics.MeasureString(FMessage, FMessageFont);
-        int FLabelSize = (int)(Program.FMenuForm.lblSelectionNormal.Font.Size);
+        int lLabelSize = (int)(Program.FMenuForm.lblSelectionNormal.Font.Size);
 
 
 
@@ -127,39 +127,39 @@ namespace TangoUI
         aGraphics.ReleaseHdc(aHDC);
         aGraphics.FillRectangle(new SolidBrush(Color.Black), new Rectangle(FBounds.Left, FBounds.Top + 30, FBounds.Width, FBounds.Height - 55));
 
-        int FEntryBottom = this.GetThisBoxTop( Selections.Count - 1, FLabelSize );
+        int lEntryBottom = this.GetThisBoxTop( Selections.Count - 1, lLabelSize );
 
 
         aGraphics.DrawString(FMessage, FMessageFont, tmdDrawingSupport.GetBrushFromColor(this.MessageColor), (float)this.MessageLeft, (float)this.MessageTop);
 
         // Keep track of the border of the message area
         
-        Label FLabel;
+        Label lLabel;
         // Only one row uses the selected label's colours and font; an index outside the list
         // highlights none.
-        int FSelectionIndex = this.CurrentIndex;
+        int lSelectionIndex = this.CurrentIndex;
         for( int i = 0; i < Selections.Count; i++ )
         {
-            if (i == FSelectionIndex)
+            if (i == lSelectionIndex)
             {
-                FLabel = Program.FMenuForm.lblSelectionSelected;
+                lLabel = Program.FMenuForm.lblSelectionSelected;
             }
             else
             {
-                FLabel = Program.FMenuForm.lblSelectionNormal;
+                lLabel = Program.FMenuForm.lblSelectionNormal;
             }
 
             // Each row's height follows its own label font, so a selected font of a different size
             // shifts only that row.
-            FEntryBottom = GetThisBoxTop(i, (int)FLabel.Font.Size);
-            int FTextTop = FEntryBottom + (int)(FLabel.Font.Size / 3);
-            aGraphics.FillRectangle(tmdDrawingSupport.GetBrushFromColor(FLabel.BackColor), new Rectangle(this.FBounds.Left + 1, FEntryBottom, this.FBounds.Width - 2, ((int)FLabel.Font.Size * 2)));
-            aGraphics.DrawString(Selections[i], FLabel.Font, tmdDrawingSupport.GetBrushFromColor(FLabel.ForeColor), (float)this.MessageLeft, FTextTop);
+            lEntryBottom = GetThisBoxTop(i, (int)lLabel.Font.Size);
+            int lTextTop = lEntryBottom + (int)(lLabel.Font.Size / 3);
+            aGraphics.FillRectangle(tmdDrawingSupport.GetBrushFromColor(lLabel.BackColor), new Rectangle(this.FBounds.Left + 1, lEntryBottom, this.FBounds.Width - 2, ((int)lLabel.Font.Size * 2)));
+            aGraphics.DrawString(Selections[i], lLabel.Font, tmdDrawingSupport.GetBrushFromColor(lLabel.ForeColor), (float)this.MessageLeft, lTextTop);
         }
 
         // Keeps the top of the last drawn entry, the highest one; the progress area in the derived
         // class ends here, so Draw must run before the first progress update.
-        FSelectionsTop = FEntryBottom;
+        FSelectionsTop = lEntryBottom;
     }
 
         /// <summary>

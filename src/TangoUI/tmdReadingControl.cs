@@ -365,15 +365,15 @@ namespace TangoUI
         {
             // Looks up the list directly, so an index past the list throws and LimitChoiceCount
             // does not guard it.
-            int FValue = this.FChoices[(int)aIndex];
+            int lValue = this.FChoices[(int)aIndex];
                 
             // A 0 value shows the default text only when default is allowed; else it shows "0".
-            if (FValue == 0 && FIsAllowedDefault)
+            if (lValue == 0 && FIsAllowedDefault)
             {
                 return FDefaultText;
             }
 
-            return FValue.ToString();
+            return lValue.ToString();
         }
 
         /// <summary>
@@ -452,16 +452,16 @@ namespace TangoUI
         {
             // Minutes show as hours and minutes: 90 gives " 1:30", and the hour is padded to two
             // characters.
-            int FValue = this.FChoices[(int)aIndex];
+            int lValue = this.FChoices[(int)aIndex];
 
-            if (FValue == 0 && FIsAllowedDefault)
+            if (lValue == 0 && FIsAllowedDefault)
             {
                 return FDefaultText;
             }
 
-            int FHour = (int)(FValue / 60);
-            int FMinute = (int)(FValue % 60);
-            return String.Format("{0,2}:{1:00}", FHour, FMinute);
+            int lHour = (int)(lValue / 60);
+            int lMinute = (int)(lValue % 60);
+            return String.Format("{0,2}:{1:00}", lHour, lMinute);
         }
     }
 }
