@@ -7,8 +7,8 @@ namespace ElsaFen
     {
         #region Constants
 
-        public const uint cTicksPerSecond = (uint)1000;
-        public const uint cTicksPerMinute = (uint)60000;
+        public const uint cTicksPerSecond = 1000;
+        public const uint cTicksPerMinute = 60000;
         
         #endregion
 

@@ -65,7 +65,7 @@ namespace TangoUI
         // Global data
         //
 
-        public static int FStartupStatus = (int)0;
+        public static int FStartupStatus = 0;
 
         public static TangoMdBase FCurrentForm = null;
         private static byte FLastSequenceKeys = 0;
@@ -300,7 +300,7 @@ namespace TangoUI
         {
             if (0 >= aMSecs) return;
 
-            System.DateTime lEndTime = System.DateTime.Now.AddMilliseconds((double)aMSecs);
+            System.DateTime lEndTime = System.DateTime.Now.AddMilliseconds(aMSecs);
             while (0 > System.DateTime.Now.CompareTo(lEndTime))
             {
                 System.Threading.Thread.Sleep(1);
@@ -519,42 +519,42 @@ namespace TangoUI
         private static int FFactoryDefaultIndex = 0;
         private static byte[] FFactoryDefaultSequence = new byte[]
             {
-                (byte)(0x10), (byte)(0x30), (byte)(0x10), (byte)(0x30),
-                (byte)(0x10), (byte)(0x18), (byte)(0x10), (byte)(0x00)
+                0x10, 0x30, 0x10, 0x30,
+                0x10, 0x18, 0x10, 0x00
             };
 
         private static int FTransparentModeIndex = 0;
         private static byte[] FTransparentModeSequence = new byte[]
             {
-                (byte)(0x10), (byte)(0x11), (byte)(0x10), (byte)(0x18),
-                (byte)(0x10), (byte)(0x30), (byte)(0x10), (byte)(0x12),
-                (byte)(0x10), (byte)(0x00)
+                0x10, 0x11, 0x10, 0x18,
+                0x10, 0x30, 0x10, 0x12,
+                0x10, 0x00
             };
 
         private static int FMaintenanceModeIndex = 0;
         private static byte[] FMaintenanceModeSequence = new byte[]
             {
-                (byte)(0x10), (byte)(0x11), (byte)(0x10), (byte)(0x12),
-                (byte)(0x10), (byte)(0x00)
+                0x10, 0x11, 0x10, 0x12,
+                0x10, 0x00
             };
 
         private static int FDemoModeIndex = 0;
         private static byte[] FDemoModeSequence = new byte[]
             {
-                (byte)(0x10), (byte)(0x11), (byte)(0x10), (byte)(0x12),
-                (byte)(0x10), (byte)(0x00)
+                0x10, 0x11, 0x10, 0x12,
+                0x10, 0x00
             };
         private static int FSerialAnalyzerModeIndex = 0;
         private static byte[] FSerialAnalyzerModeSequence = new byte[]
             {
-                (byte)(0x10), (byte)(0x11), (byte)(0x10), (byte)(0x11),
-                (byte)(0x10), (byte)(0x11), (byte)(0x10), (byte)(0x00)
+                0x10, 0x11, 0x10, 0x11,
+                0x10, 0x11, 0x10, 0x00
             };
         private static int FRunExtraFileIndex = 0;
         private static byte[] FRunExtraFileSequence = new byte[]
             {
-                (byte)(0x10), (byte)(0x12), (byte)(0x10), (byte)(0x12),
-                (byte)(0x10), (byte)(0x12), (byte)(0x10), (byte)(0x00)
+                0x10, 0x12, 0x10, 0x12,
+                0x10, 0x12, 0x10, 0x00
             };
 
         private static bool CheckSequence(

@@ -596,7 +596,7 @@ namespace TangoUI
             Languages.Clear();
             // English is always added as choice 0, whether or not its folder exists. Every other
             // language is added only when its folder is present.
-            AddLanguage((int) 0, aThisSetting);
+            AddLanguage(0, aThisSetting);
             for (int i = 1; i < TangoMdSettings.LanguageNames.Length; i++)
             {
                 // A language is offered only if a folder named after its culture name exists under

@@ -303,7 +303,7 @@ namespace TangoUI
                                 switch (FCommandBuffer[0])
                                 {
                                     case (byte)'D':
-                                        if (IsElsaFenOtherCommandMatch(FTxtElsafenSetDeflateRate, (byte[])FCommandBuffer, 5))
+                                        if (IsElsaFenOtherCommandMatch(FTxtElsafenSetDeflateRate, FCommandBuffer, 5))
                                         {
                                             int lIndex1 = 5;
                                             int lRate;
@@ -317,7 +317,7 @@ namespace TangoUI
                                                 SendToWorld(0, (uint)(FNextCommandCharacterIndex + 1), FCommandBuffer);
                                             }
                                         }
-                                        else if (IsElsaFenOtherCommandMatch(FTxtElsafenSetDKAMode, (byte[])FCommandBuffer, 4))
+                                        else if (IsElsaFenOtherCommandMatch(FTxtElsafenSetDKAMode, FCommandBuffer, 4))
                                         {
                                             lCommandRecognized = true;
 
@@ -327,7 +327,7 @@ namespace TangoUI
                                         break;
 
                                     case (byte)'I':
-                                        if (IsElsaFenOtherCommandMatch(FTxtElsafenSetInterval, (byte[])FCommandBuffer, 5))
+                                        if (IsElsaFenOtherCommandMatch(FTxtElsafenSetInterval, FCommandBuffer, 5))
                                         {
                                             int lIndex1 = 5;
 
@@ -354,7 +354,7 @@ namespace TangoUI
                                         break;
 
                                     case (byte)'P':
-                                        if (IsElsaFenOtherCommandMatch(FTxtDebugOperatePneumatics, (byte[])FCommandBuffer, 5))
+                                        if (IsElsaFenOtherCommandMatch(FTxtDebugOperatePneumatics, FCommandBuffer, 5))
                                         {
                                             int lIndex1 = 5;
 
@@ -395,7 +395,7 @@ namespace TangoUI
                                         break;
 
                                     case (byte)'B':
-                                        if (IsElsaFenOtherCommandMatch(FTxtDebugSetBacklight, (byte[])FCommandBuffer, 5))
+                                        if (IsElsaFenOtherCommandMatch(FTxtDebugSetBacklight, FCommandBuffer, 5))
                                         {
                                             int lIndex1 = 5;
 
@@ -419,7 +419,7 @@ namespace TangoUI
                                                 }
                                             }
                                         }
-                                        else if (IsElsaFenOtherCommandMatch(FTxtDebugSound, (byte[])FCommandBuffer, 5))
+                                        else if (IsElsaFenOtherCommandMatch(FTxtDebugSound, FCommandBuffer, 5))
                                         {
                                             int lIndex1 = 5;
 
@@ -435,7 +435,7 @@ namespace TangoUI
                                         break;
 
                                     case (byte)'F':
-                                        if (IsElsaFenOtherCommandMatch(FTxtDebugFakeBp, (byte[])FCommandBuffer, 7))
+                                        if (IsElsaFenOtherCommandMatch(FTxtDebugFakeBp, FCommandBuffer, 7))
                                         {
                                             int lIndex1 = 7;
 
@@ -471,7 +471,7 @@ namespace TangoUI
                                         break;
 
                                     case (byte)'H':
-                                        if (IsElsaFenOtherCommandMatch(FTxtDebugHeadphone, (byte[])FCommandBuffer, 5))
+                                        if (IsElsaFenOtherCommandMatch(FTxtDebugHeadphone, FCommandBuffer, 5))
                                         {
                                             int lIndex1 = 5;
 
@@ -517,7 +517,7 @@ namespace TangoUI
                                         break;
 
                                     case (byte)'S':
-                                        if (IsElsaFenOtherCommandMatch(FTxtDebugSetUsb, (byte[])FCommandBuffer, 7))
+                                        if (IsElsaFenOtherCommandMatch(FTxtDebugSetUsb, FCommandBuffer, 7))
                                         {
                                             string lUsbClass = FAsciiEncoding.GetString(FCommandBuffer, 7, 3);
 
@@ -534,12 +534,12 @@ namespace TangoUI
                                                 lCommandRecognized = Program.FMainForm.StressSystemSetUsbForMassStorage();
                                             }
                                         }
-                                        else if (IsElsaFenOtherCommandMatch(FTxtDebugSleep, (byte[])FCommandBuffer, 7))
+                                        else if (IsElsaFenOtherCommandMatch(FTxtDebugSleep, FCommandBuffer, 7))
                                         {
                                             if (null != Program.FMainForm) Program.FMainForm.StressSystemGoToSleep();
                                             lCommandRecognized = true;
                                         }
-                                        else if (IsElsaFenOtherCommandMatch(FTxtDebugStatus, (byte[])FCommandBuffer, 7))
+                                        else if (IsElsaFenOtherCommandMatch(FTxtDebugStatus, FCommandBuffer, 7))
                                         {
                                             // Return the startup status info
                                             if (null != Program.FMainForm)
@@ -556,7 +556,7 @@ namespace TangoUI
                                         break;
 
                                     case (byte)'T':
-                                        if (IsElsaFenOtherCommandMatch(FTxtDebugTestBp, (byte[])FCommandBuffer, 7))
+                                        if (IsElsaFenOtherCommandMatch(FTxtDebugTestBp, FCommandBuffer, 7))
                                         {
                                             int lIndex1 = 7;
 

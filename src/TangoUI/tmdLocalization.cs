@@ -92,7 +92,7 @@ namespace TangoUI
             {
                 // Half the spare height goes above the text, so it sits midway between the 25
                 // pixel top margin and the topmost entry.
-                int lTopEndofMargin = (int)lMessageMargin / 2;
+                int lTopEndofMargin = lMessageMargin / 2;
 
                 this.MessageTop = FBounds.Top + 25 + lTopEndofMargin;
             }

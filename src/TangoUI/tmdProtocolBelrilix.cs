@@ -127,7 +127,7 @@ namespace TangoUI
             // Ready mode is reported as 'R'; otherwise the current mode letter itself is the
             // quality field.
             if ((byte)'r' == FCurrentMode)
-                quality = (char)(byte)'R'; // Normal
+                quality = 'R'; // Normal
             else
                 quality = Convert.ToChar(FCurrentMode);
 

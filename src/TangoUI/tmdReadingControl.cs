@@ -459,8 +459,8 @@ namespace TangoUI
                 return FDefaultText;
             }
 
-            int lHour = (int)(lValue / 60);
-            int lMinute = (int)(lValue % 60);
+            int lHour = lValue / 60;
+            int lMinute = lValue % 60;
             return String.Format("{0,2}:{1:00}", lHour, lMinute);
         }
     }

@@ -591,7 +591,7 @@ namespace ElsaFen.BpControl
                         FCalibrationBuffer[3] = aBuffer[smiPacketConstants.cBpPacketData0Index + 2];
                         // Byte 0 is set last as the ready flag, after the three data bytes are
                         // stored; ClearCalibationBuffer resets it.
-                        FCalibrationBuffer[0] = (byte)1;
+                        FCalibrationBuffer[0] = 1;
                         break;
                     }
                 case 6: // FDR status
