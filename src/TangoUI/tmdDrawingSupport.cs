@@ -325,8 +325,8 @@ namespace TangoUI
 										FInfoMesssageBounds.Top,
 										FInfoMesssageBounds.Right,
 										FInfoMesssageBounds.Bottom,
-										50,
-										50);
+										cRoundRectCornerDiameter,
+										cRoundRectCornerDiameter);
 								NativeCode.Win32Graphics.SelectObject(lMainMemDcHdc, lOldBrushHandle);
 								NativeCode.Win32Graphics.SelectObject(lMainMemDcHdc, lOldPenHandle);
 								NativeCode.Win32Graphics.DeleteObject(lBrushBackGroud);

@@ -80,7 +80,7 @@ namespace ElsaFen.BpControl
         private Timer tmrCommandAck;
         private Timer tmrCommandComplete;
         private bool FIsBpAsleep;
-        private byte lgblBpFdrStatus = 255;
+        private byte lgblBpFdrStatus = cBpFdrStatusUndefined;
         private int lgblFdrStripIndex = -1;
         private ushort lgblBpFdrVsnr;
         private uint FLastBpReadingNumber = 65535u;
@@ -746,7 +746,7 @@ namespace ElsaFen.BpControl
                                     // also resets the strip index to -1.
                                     if (lgblFdrStripIndex > 32)
                                     {
-                                        SetBpFdrStatus(255);
+                                        SetBpFdrStatus(cBpFdrStatusUndefined);
                                     }
                                     else if (11 == lgblFdrStripIndex)
                                     {

@@ -86,7 +86,7 @@ namespace ElsaFen.BpControl
         /// <summary>
         /// Exactly eight bytes; Copy and Clear loop over fixed indices 0..7.
         /// </summary>
-        public byte[] FTestCodes = new byte[8];
+        public byte[] FTestCodes = new byte[cCountTestCodeBytes];
         private DateTime FDateTime = DateTime.MinValue;
 
         /// <summary>
@@ -171,7 +171,7 @@ namespace ElsaFen.BpControl
             this.IsSysOnly = aReading.IsSysOnly;
             this.FIsNew = aReading.FIsNew;
 
-            for (int i = 0; i < 8; ++i)
+            for (int i = 0; i < cCountTestCodeBytes; ++i)
             {
                 this.FTestCodes[i] = aReading.FTestCodes[i];
             }
@@ -196,7 +196,7 @@ namespace ElsaFen.BpControl
             this.FvSnr = 0;
             this.FModuleErrorCode = 0;
             this.FReadingNumber = 0;
-            for (int i = 0; i < 8; ++i)
+            for (int i = 0; i < cCountTestCodeBytes; ++i)
             {
                 this.FTestCodes[i] = 0;
             }
@@ -230,7 +230,7 @@ namespace ElsaFen.BpControl
             this.FvSnr = 0;
             this.FModuleErrorCode = 0;
             this.FReadingNumber = 0;
-            for (int i = 0; i < 8; ++i)
+            for (int i = 0; i < cCountTestCodeBytes; ++i)
             {
                 this.FTestCodes[i] = 0;
             }

@@ -213,11 +213,11 @@ namespace ElsaFen.BpControl
 			// Set the reference pressure byte.
 			if (aIsReferencePressure)
 			{
-				retVal[3] = 1;
+				retVal[cCommandIndexData0] = 1;
 			}
 			else
 			{
-				retVal[3] = 0;
+				retVal[cCommandIndexData0] = 0;
 			}
 
 			RecalculateChecksum(ref retVal);
@@ -264,7 +264,7 @@ namespace ElsaFen.BpControl
 			Array.Copy(cCommandSetEcgDelay, retVal, cCommandSetEcgDelay.Length);
 			
 			// Insert the correct value.
-			retVal[3] = delay;
+			retVal[cCommandIndexData0] = delay;
 
 			RecalculateChecksum(ref retVal);
 
@@ -282,7 +282,7 @@ namespace ElsaFen.BpControl
 			Array.Copy(cCommandSetEKGain, retVal, cCommandSetEKGain.Length);
 			
 			// Insert correct command values.
-			retVal[3] = aEGain;
+			retVal[cCommandIndexData0] = aEGain;
 			retVal[4] = aKGain;
 
 			RecalculateChecksum(ref retVal);
@@ -313,7 +313,7 @@ namespace ElsaFen.BpControl
 			byte[] retVal = new byte[cCommandSetBinSkip.Length];
 			Array.Copy(cCommandSetBinSkip, retVal, cCommandSetBinSkip.Length);
 
-			retVal[3] = (byte)aValue;
+			retVal[cCommandIndexData0] = (byte)aValue;
 
 			RecalculateChecksum(ref retVal);
 
@@ -331,7 +331,7 @@ namespace ElsaFen.BpControl
 			// Serial waveform mode is fixed at 0x07, unlike the 0x00, 0x01 and 0x03 choices below.
 			byte ecgWaveformMode = 0x07;
 
-			retVal[3] = ecgWaveformMode;
+			retVal[cCommandIndexData0] = ecgWaveformMode;
 
 			RecalculateChecksum(ref retVal);
 
@@ -361,7 +361,7 @@ namespace ElsaFen.BpControl
 				}
 			}
 
-			retVal[3] = ecgWaveformMode;
+			retVal[cCommandIndexData0] = ecgWaveformMode;
 
 			RecalculateChecksum(ref retVal);
 
@@ -380,11 +380,11 @@ namespace ElsaFen.BpControl
 			// Decide on trigger source
 			if (aIsExternal)
 			{
-				retVal[3] = 1;
+				retVal[cCommandIndexData0] = 1;
 			}
 			else
 			{
-				retVal[3] = 0;
+				retVal[cCommandIndexData0] = 0;
 			}
 
 			RecalculateChecksum(ref retVal);
@@ -476,8 +476,8 @@ namespace ElsaFen.BpControl
 
 			byte pressureLSB = (byte)(aPressure & 0x00ff);
 			byte pressureMSB = (byte)((aPressure & 0xff00) >> 8);
-			retVal[3] = pressureLSB;
-			retVal[4] = pressureMSB;
+			retVal[cCommandIndexInitialPressureLSB] = pressureLSB;
+			retVal[cCommandIndexInitialPressureMSB] = pressureMSB;
 
 			RecalculateChecksum(ref retVal);
 
@@ -498,12 +498,12 @@ namespace ElsaFen.BpControl
 			byte[] retVal = new byte[cCommandSetDeflateRate.Length];
 			Array.Copy(cCommandSetDeflateRate, retVal, cCommandSetDeflateRate.Length);
 
-			byte pressureLSB = (byte)(aDeflateRate & 0x00ff);
-			byte pressureMSB = (byte)((aDeflateRate & 0xff00) >> 8);
+			byte rateLSB = (byte)(aDeflateRate & 0x00ff);
+			byte rateMSB = (byte)((aDeflateRate & 0xff00) >> 8);
 			// The deflate rate starts at index 4, one byte later than the pressure commands, and
 			// index 3 keeps its template value.
-			retVal[4] = pressureLSB;
-			retVal[5] = pressureMSB;
+			retVal[cCommandIndexDeflateRateLSB] = rateLSB;
+			retVal[cCommandIndexDeflateRateMSB] = rateMSB;
 
 			RecalculateChecksum(ref retVal);
 
