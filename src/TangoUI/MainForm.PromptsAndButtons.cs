@@ -100,7 +100,7 @@ namespace TangoUI
 			{ // Abort what was in progress.
 				bpMachine.Stop();
 				// Wait for the abort to finish.
-				NativeCode.Win32.PostMessage(FMessageWindow.Hwnd, 0x8071u, IntPtr.Zero, IntPtr.Zero);
+				NativeCode.Win32.PostMessage(FMessageWindow.Hwnd, cMessageRetryStartBp, IntPtr.Zero, IntPtr.Zero);
 
 				// The program will restart this after the abort is complete.
 				// 		Do this because we have to also do the machine parameters.

@@ -169,7 +169,7 @@ namespace TangoUI
 
             // Skipping the safety delay applies only to the 'U' variant when the safety delay
             // choice is Off.
-            FIsIgnoreInterBpSafetyDelay	= ('U' == tmdProductionParameters.TangoVariant && (aSettings.FSafetyDelay.CurrentIndex == aSettings.FSafetyDelay.IndexOfChoice(tmdCommonText.SafetyDelayOff)));
+            FIsIgnoreInterBpSafetyDelay	= (tmdProductionParameters.VariantBelrilix == tmdProductionParameters.TangoVariant && (aSettings.FSafetyDelay.CurrentIndex == aSettings.FSafetyDelay.IndexOfChoice(tmdCommonText.SafetyDelayOff)));
 
             //HR alarms, also used for TR alarms in Tango-U mode
             FScreen.AlarmLimitHeartRateHigh = aSettings.FAlarmHeartRateHigh.CurrentIntValue;

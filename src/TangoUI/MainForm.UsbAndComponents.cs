@@ -106,18 +106,18 @@ namespace TangoUI
 
         internal bool StressSystemSetUsbForActiveSynch()
         {
-            return SetDefaultUsbDriver("Serial_Class");
+            return SetDefaultUsbDriver(Program.STR_RegValueSerialClass);
         }
 
 
         internal bool StressSystemSetUsbForVirtualSerialPort()
         {
-            return SetDefaultUsbDriver("USBSER_Class");
+            return SetDefaultUsbDriver(Program.STR_RegValueUsbSerClass);
         }
 
         internal bool StressSystemSetUsbForMassStorage()
         {
-            return SetDefaultUsbDriver("Mass_Storage_Class");
+            return SetDefaultUsbDriver(Program.STR_RegValueMassStorageClass);
         }
         #endregion StressSystem USB Item Identification
 

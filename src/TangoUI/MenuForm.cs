@@ -264,7 +264,7 @@ namespace TangoUI
             lSubMenu.Items.Add(FIntervalSetting);
             // The safety delay item exists only for variant 'U'. On other variants
             // FSafetyDelaySetting stays null.
-            if ('U' == tmdProductionParameters.TangoVariant)
+            if (tmdProductionParameters.VariantBelrilix == tmdProductionParameters.TangoVariant)
             {
                 FSafetyDelaySetting = new tmdDisplayMenuSetting(tmdCommonText.MenuSafetyDelay, Program.FAppSettings.FSafetyDelay);
                 lSubMenu.Items.Add(FSafetyDelaySetting);
@@ -1596,7 +1596,7 @@ namespace TangoUI
             else
             {
                 IntPtr lPtr = TangoHwSupport.UsbGetUfnController();
-                string lNewClassAsString = "Mass_Storage_Class";
+                string lNewClassAsString = Program.STR_RegValueMassStorageClass;
                 Program.SetStressSystemCommLink(Program.FCom1SerialPort, true);
 
                 // The USB serial port is dropped before the function client changes, and the
@@ -1606,11 +1606,11 @@ namespace TangoUI
                 {
                     // UsbChangeClient needs a null-terminated class name, so '\0' is appended
                     // before the string is pinned.
-                    lNewClassAsString = "Mass_Storage_Class" + '\0';
+                    lNewClassAsString = Program.STR_RegValueMassStorageClass + '\0';
                 }
                 else
                 {
-                    lNewClassAsString = "Serial_Class" + '\0';
+                    lNewClassAsString = Program.STR_RegValueSerialClass + '\0';
                 }
                 fixed (char* lClassName = lNewClassAsString)
                 {

@@ -734,7 +734,7 @@ namespace TangoUI
             // Send the current form a key change.
             Win32.PostMessage(
                 FCurrentForm.FMessageWindow.Hwnd,
-                0x8070, // hard key message
+                TangoMdBase.cMessageKeyChange, // hard key message
                 System.IntPtr.Zero,
                 (IntPtr)FCurrentKeys);
         }

@@ -76,11 +76,11 @@ namespace TangoUI
         /// </summary>
         public TangoMdSettingsStore()
         {
-            if('G' == tmdProductionParameters.TangoVariant)
+            if(tmdProductionParameters.VariantGE == tmdProductionParameters.TangoVariant)
             {
                 FStressSystem = 1;
             }
-            else if('Q' == tmdProductionParameters.TangoVariant)
+            else if(tmdProductionParameters.VariantSolberel == tmdProductionParameters.TangoVariant)
             {
                 FStressSystem = 30;
             }

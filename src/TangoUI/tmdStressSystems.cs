@@ -80,7 +80,7 @@ namespace TangoUI
 
             // this is certainly not the neatest way to do this.  If the first stress system were not Unspecified always, the index way would not work.
 
-            if ('G' == tmdProductionParameters.TangoVariant)
+            if (tmdProductionParameters.VariantGE == tmdProductionParameters.TangoVariant)
             {
                 // aCustomProtocolIndex is passed by value. This assignment and the one after
                 // Custom is added are never seen by the caller.
