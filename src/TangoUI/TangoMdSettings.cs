@@ -53,7 +53,7 @@ namespace TangoUI
         internal tmdSettingList FCustomProtocol;
         internal tmdSettingList FDeflateRateAuto;
         internal tmdSettingList FEcgTrigger;
-        internal tmdSettingList FGraphDisplayHrOrDp;  //nbp_8.0 added
+        internal tmdSettingList FGraphDisplayHrOrDp;
         internal tmdSettingIntList FInterval;
         internal tmdSettingList FSafetyDelay;
         private int FIntervalSysOnlyChoiceLimit;
@@ -184,7 +184,7 @@ namespace TangoUI
                 "en-JM"
             };
 
-        //nbp_8.0 these are supported languages
+        // these are supported languages
         public struct LanguageInfo 
         { 
             public ulong LanguageId;             // language ID
@@ -470,21 +470,21 @@ namespace TangoUI
             FBpPressureUnits.AddChoice(tmdCommonText.PressureUnitsMmHg);
             FBpPressureUnits.AddChoice(tmdCommonText.PressureUnitsKPa);
 
-            //nbp_8.0 added new settings for main BP display
+            // settings for main BP display
             FMainBpDisplayView = new tmdSettingList(
                 aSettingsStore.SetMainBpDisplayView,
                 aSettingsStore.GetMainBpDisplayView);
             FMainBpDisplayView.AddChoice(tmdCommonText.SettingMeasurementView);
             FMainBpDisplayView.AddChoice(tmdCommonText.SettingGraphView);
 
-            //nbp_8.0 added new settings for KS/ECG waveform view
+            // settings for KS/ECG waveform view
             FWaveformDisplay = new tmdSettingList(
                 aCurrentSettings.SetWaveformDisplay,
                 aCurrentSettings.GetWaveformDisplay);
             FWaveformDisplay.AddChoice(tmdCommonText.WaveDisplayKSound);
             FWaveformDisplay.AddChoice(tmdCommonText.WaveDisplayEcg);
 
-            //nbp_8.0 MDS_JIRA_340 Format user's choice of date format
+            // Format user's choice of date format
             FDateFormat = new tmdSettingList(
                 aSettingsStore.SetDateFormat,
                 aSettingsStore.GetDateFormat);
@@ -492,14 +492,14 @@ namespace TangoUI
             FDateFormat.AddChoice("DD.MM.YYYY");
             FDateFormat.AddChoice("DD MMM YYYY");
 
-            //nbp_8.0 MDS_JIRA_340 Format user's choice of time format
+            // Format user's choice of time format
             FTimeFormat = new tmdSettingList(
                 aSettingsStore.SetTimeFormat,
                 aSettingsStore.GetTimeFormat);
             FTimeFormat.AddChoice(tmdCommonText.SettingTimeFmt24Hour);
             FTimeFormat.AddChoice(tmdCommonText.SettingTimeFmtAmPm);
 
-            //nbp_8.0 Capture user's preferred Graph info on Main NIBP screen
+            // Capture user's preferred Graph info on Main NIBP screen
             FGraphDisplayHrOrDp = new tmdSettingList(
                 aSettingsStore.SetGraphDisplayHrOrDp,
                 aSettingsStore.GetGraphDisplayHrOrDp);
