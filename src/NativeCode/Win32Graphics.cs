@@ -11,7 +11,7 @@ namespace NativeCode
 		[System.Runtime.InteropServices.DllImport("coredll.dll", EntryPoint="InvertRect")]
 		public static extern bool InvertRect(IntPtr hDC, [System.Runtime.InteropServices.In] ref RECT lprc);
 
-		#region used for progressbar betterdock
+		#region GDI types and imports
 
 		public enum PenStyles : int
 		{

@@ -2630,7 +2630,7 @@ namespace TangoUI
             Program.FMainForm.BpControl.OnCuffPressure -= new EventHandler(DoOnCuffPressureUpdate);
         }
         #endregion
-        #region Methods without incite perfection
+        #region Menu stack and drawing
         public void PushMenu(tmdMenuList aMenu)
         {
             FMenuQueue.Push(aMenu);
@@ -3692,7 +3692,7 @@ namespace TangoUI
                 this.InvalidateAll();
             }
         }
-        #endregion Methods without incite perfection
+        #endregion Menu stack and drawing
         #endregion
         #region Event Handlers
 

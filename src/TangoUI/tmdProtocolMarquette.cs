@@ -16,7 +16,7 @@ namespace TangoUI
 
         readonly string FMarquetteFormatGoodBp = "p{0:d3} {1:d3}/R{2}/";
 
-        string ProductVersion = "ElsaFen TangoM2 V";
+        string FVersionPrefix = "ElsaFen TangoM2 V";
 
         /// <summary>
         /// This is the reply to 'T' before any reading has been stored or cleared.
@@ -29,7 +29,7 @@ namespace TangoUI
         private byte[] GetMarquetteVersionBytes()
         {
             string AppVersionString = Program.GetApplicationVersionString();
-            string MarquetteVersion = this.ProductVersion + AppVersionString; 
+            string MarquetteVersion = this.FVersionPrefix + AppVersionString; 
 
             string marquetteVersionAndFirmware = MarquetteVersion + "/" + Program.FMainForm.BpControl.FirmwareVersion;
             // Encoding.ASCII turns any non-ASCII character in the version strings into '?'.
