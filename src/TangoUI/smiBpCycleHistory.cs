@@ -44,10 +44,7 @@ namespace TangoUI
 
                 try
                 {
-                    lock (tHistory.FLock)
-                    {
-                        BpHistoryPersistence.Save(tHistory);
-                    }
+                    tHistory.Resave();
                 }
                 finally
                 {
