@@ -8,23 +8,13 @@ namespace NativeCode
 	internal class Win32NLS
 	{
 		/// <summary>
-		/// The locale takes a ulong parameter, and any failure code is read through SetLastError.
+		/// The locale is a 32-bit LCID, and any failure code is read through SetLastError.
 		/// </summary>
-		public static bool SetUserDefaultLCID(ulong Locale)
-		{
-			return SetUserDefaultLCIDNative((uint)Locale);
-		}
-
 		[System.Runtime.InteropServices.DllImport("coredll.dll", EntryPoint="SetUserDefaultLCID", SetLastError=true)]
-		private static extern bool SetUserDefaultLCIDNative(uint Locale);
-
-		public static bool SetUserDefaultUILanguage(ulong Language)
-		{
-			return SetUserDefaultUILanguageNative((ushort)Language);
-		}
+		public static extern bool SetUserDefaultLCID(uint Locale);
 
 		[System.Runtime.InteropServices.DllImport("coredll.dll", EntryPoint="SetUserDefaultUILanguage", SetLastError=true)]
-		private static extern bool SetUserDefaultUILanguageNative(ushort Language);
+		public static extern bool SetUserDefaultUILanguage(ushort Language);
 
 		public static uint WM_WININICHANGE = 0x001A;
 		/// <summary>

@@ -214,8 +214,8 @@ namespace TangoUI
         {
             ulong language_id = GetLanguageIdentifier(FAppSettings.FLanguage.CurrentIndex);
 
-            Win32NLS.SetUserDefaultUILanguage(language_id);
-            Win32NLS.SetUserDefaultLCID(language_id);
+            Win32NLS.SetUserDefaultUILanguage((ushort)language_id);
+            Win32NLS.SetUserDefaultLCID((uint)language_id);
             // Broadcast a message.
             Win32.PostMessage(Win32NLS.HWND_BROADCAST,
                               Win32NLS.WM_WININICHANGE,
