@@ -282,8 +282,9 @@ namespace ElsaFen.BpControl
             // later.
             if (null != tmrBackground)
                 StopTimerBackgroundCommand();
-            ClearBackgroundCommand(ref FBackgroundCommand);
+            // Dropped first: ClearBackgroundCommand keeps the slot while the flag is set.
             FIsAbortBpCommand = false;
+            ClearBackgroundCommand(ref FBackgroundCommand);
             FIsStartBpCommand = false;
             FIsCurrentlyTakingBp = false;
             FIsModuleBpInProgress = false;
