@@ -17,7 +17,8 @@ namespace ElsaFen
     public abstract class smiSerialPort
     {
         // Fields
-        private SerialPinChangedEventHandler FPinChanged;
+        // Protected so a concrete port can raise PinChanged when its own port sees a pin change.
+        protected SerialPinChangedEventHandler FPinChanged;
 
         // Events
         public event SerialPinChangedEventHandler PinChanged

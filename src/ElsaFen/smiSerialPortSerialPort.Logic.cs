@@ -39,6 +39,12 @@ namespace ElsaFen
             if (ErrorReceived != null)
                 ErrorReceived(this, e);
         }
+
+        private void DoPinChanged(object sender, SerialPinChangedEventArgs e)
+        {
+            if (FPinChanged != null)
+                FPinChanged(this, e);
+        }
         #endregion
 
         #region Constructor
@@ -60,6 +66,7 @@ namespace ElsaFen
         {
             FSerialPort.DataReceived += new SerialDataReceivedEventHandler(DoDataReceived);
             FSerialPort.ErrorReceived += new SerialErrorReceivedEventHandler(DoErrorReceived);
+            FSerialPort.PinChanged += new SerialPinChangedEventHandler(DoPinChanged);
             // Reads and writes give up with a TimeoutException after 200 ms instead of blocking.
             FSerialPort.WriteTimeout = 200;
             FSerialPort.WriteBufferSize = 500;
