@@ -210,9 +210,8 @@ namespace TangoUI
             FStressSystem = new tmdSettingList(
                 aSettingsStore.SetStressSystem,
                 aSettingsStore.GetStressSystem);
-            // FCustomProtocolIndex is an int passed by value, so this call cannot change the
-            // field.
-            tmdStressSystems.SetStressSystemSelections(FStressSystem, FCustomProtocolIndex);
+            // Sets FCustomProtocolIndex to the Custom choice's index, or -1 where there is none.
+            tmdStressSystems.SetStressSystemSelections(FStressSystem, ref FCustomProtocolIndex);
 
             FCustomProtocol = new tmdSettingList(
                 aSettingsStore.SetCustomProtocol,

@@ -74,7 +74,7 @@ namespace TangoUI
         /// FStressSystemList.Add, in the same order, because GetStressSystem reads the list by
         /// choice index.
         /// </summary>
-        public static void SetStressSystemSelections(tmdSettingList aThisSetting, int aCustomProtocolIndex)
+        public static void SetStressSystemSelections(tmdSettingList aThisSetting, ref int aCustomProtocolIndex)
         {
             FStressSystemList.Clear();
 
@@ -82,8 +82,6 @@ namespace TangoUI
 
             if (tmdProductionParameters.VariantGE == tmdProductionParameters.TangoVariant)
             {
-                // aCustomProtocolIndex is passed by value. This assignment and the one after
-                // Custom is added are never seen by the caller.
                 aCustomProtocolIndex = -1; // invalid index
 
                 aThisSetting.AddChoice(GECardioSoft);

@@ -112,5 +112,12 @@ namespace TangoUI.Tests
                 new TangoMdSettings(new TangoMdSettingsStore(), new tmdCurrentAppSettings());
             }
         }
+
+        [Fact]
+        public void StressSystemSettingKnowsTheIndexOfItsCustomChoice()
+        {
+            TangoMdSettings lSettings = new TangoMdSettings(new TangoMdSettingsStore(), new tmdCurrentAppSettings());
+            Assert.Equal(tmdStressSystems.Custom, lSettings.FStressSystem.Choices(lSettings.CustomProtocolIndex));
+        }
     }
 }
