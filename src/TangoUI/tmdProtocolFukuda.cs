@@ -186,11 +186,14 @@ namespace TangoUI
                     RestartCommsTimer(cPeriodBlockSend);
                     break;
                 case StateFukuda.fukSendInfo:
-                    // ACK after the block ends the exchange; the queued flag is cleared so the
-                    // same block is not sent again.
+                    // ACK after the block ends the exchange; a block queued while it was sent
+                    // starts after the short gap.
                     SetCurrentState(StateFukuda.fukIdle);
                     ReplyByte(cEOT);
-                    FIsTransmissionQueued = false;
+                    if (FIsTransmissionQueued)
+                    {
+                        RestartCommsTimer(cPeriodNormalSendWait);
+                    }
                     break;
                 default:
                     break;

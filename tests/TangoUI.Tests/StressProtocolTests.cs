@@ -204,6 +204,12 @@ namespace TangoUI.Tests
                 Assert.Equal("\x05", NewBp(p, Reading(120, 80, 72, 1)));
                 string lBlock = Feed(p, "\x06");
                 Assert.Equal(FukudaBlock(" A 00R 0530120 080 \x03"), lBlock);
+                // A reading that comes while the block is out goes next, once the block is acknowledged.
+                Assert.Equal("", NewBp(p, Reading(130, 85, 72, 2)));
+                Assert.Equal("\x04", Feed(p, "\x06"));
+                Assert.True(ProgramRunTests.WaitFor(() => FSink.FText.Length > 0, 2));
+                Assert.Equal("\x05", FSink.Take());
+                Assert.Contains("130 085 \x03", Feed(p, "\x06"));
                 Assert.Equal("\x04", Feed(p, "\x06"));
 
                 // A block with a wrong check byte gets NAK and the expected check bytes
