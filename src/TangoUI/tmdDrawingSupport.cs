@@ -337,8 +337,11 @@ namespace TangoUI
 
 								// Each line is centred horizontally on the screen centre, and the
 								// small text sits directly below the large text.
-								lGraphics.DrawString(aLargeText, lLargeMessageBoxFont, aLargeTextBrush,
-										Program.FOffscreen.cScreenCenterHorizontal - (Convert.ToInt32(lLargeMessageBoxSize.Width) / 2), FInfoMesssageBounds.Top);
+								if (lLargeMessageBoxFont != null)
+								{
+										lGraphics.DrawString(aLargeText, lLargeMessageBoxFont, aLargeTextBrush,
+												Program.FOffscreen.cScreenCenterHorizontal - (Convert.ToInt32(lLargeMessageBoxSize.Width) / 2), FInfoMesssageBounds.Top);
+								}
 								if (lSmallMessageBoxFont != null)
 								{
 										lGraphics.DrawString(aSmallText,
@@ -570,14 +573,15 @@ namespace TangoUI
 						{
 								IntPtr newBrush = NativeCode.Win32Graphics.CreateSolidBrush(backColor);
 								IntPtr oldBrush = NativeCode.Win32Graphics.SelectObject(mainMemDcHdc, newBrush);
-								NativeCode.Win32Graphics.RoundRect(mainMemDcHdc, FInfoMesssageBounds.Left, FInfoMesssageBounds.Top, FInfoMesssageBounds.Width, FInfoMesssageBounds.Height, cRoundRectCornerDiameter, cRoundRectCornerDiameter);
+								NativeCode.Win32Graphics.RoundRect(mainMemDcHdc, FInfoMesssageBounds.Left, FInfoMesssageBounds.Top, FInfoMesssageBounds.Right, FInfoMesssageBounds.Bottom, cRoundRectCornerDiameter, cRoundRectCornerDiameter);
 
-								IntPtr borderBrush = NativeCode.Win32Graphics.CreateSolidBrush(borderColor);
-								NativeCode.Win32Graphics.SelectObject(mainMemDcHdc, borderBrush);
-								NativeCode.Win32Graphics.RoundRect(mainMemDcHdc, FInfoMesssageBounds.Left, FInfoMesssageBounds.Top + 18, FInfoMesssageBounds.Width, FInfoMesssageBounds.Height, cRoundRectCornerDiameter, cRoundRectCornerDiameter);
+								IntPtr borderPen = NativeCode.Win32Graphics.CreatePen((int)NativeCode.Win32Graphics.PenStyles.PS_SOLID, 1, borderColor);
+								IntPtr oldPen = NativeCode.Win32Graphics.SelectObject(mainMemDcHdc, borderPen);
+								NativeCode.Win32Graphics.RoundRect(mainMemDcHdc, FInfoMesssageBounds.Left, FInfoMesssageBounds.Top + 18, FInfoMesssageBounds.Right, FInfoMesssageBounds.Bottom, cRoundRectCornerDiameter, cRoundRectCornerDiameter);
 								NativeCode.Win32Graphics.SelectObject(mainMemDcHdc, oldBrush);
+								NativeCode.Win32Graphics.SelectObject(mainMemDcHdc, oldPen);
 								NativeCode.Win32Graphics.DeleteObject(newBrush);
-								NativeCode.Win32Graphics.DeleteObject(borderBrush);
+								NativeCode.Win32Graphics.DeleteObject(borderPen);
 						}
 						finally
 						{

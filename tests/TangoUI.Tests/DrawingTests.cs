@@ -42,5 +42,37 @@ namespace TangoUI.Tests
             Assert.True(lUpward > 50);
             Assert.Equal(0, lSideways);
         }
+
+        /// <summary>
+        /// A message box without a title draws its message; the group box panel drawn from its
+        /// bounds is filled and outlined where the box stands.
+        /// </summary>
+        [Fact]
+        public void UntitledMessageBoxAndTheGroupBoxPanelAreDrawnAtTheBoxBounds()
+        {
+            Program.FOffscreen = new tmdOffscreenBuffer(800, 480);
+            Program.FOffscreen.FBufferGraphics.Clear(Color.White);
+            tmdDrawingSupport.DrawMessageBoxInfo(null, null, "Message", Brushes.Black);
+            Rectangle lBounds = tmdDrawingSupport.MessageBoxBounds;
+            Bitmap lBitmap = Program.FOffscreen.FBufferBitmap;
+            int lTextPixels = 0;
+            for (int x = lBounds.Left; x < lBounds.Right; x++)
+            {
+                if (lBitmap.GetPixel(x, lBounds.Top + lBounds.Height / 2).R < 64)
+                    lTextPixels++;
+            }
+            Assert.True(lTextPixels > 5);
+
+            Program.FOffscreen.FBufferGraphics.Clear(Color.White);
+            using (Bitmap lControl = new Bitmap(10, 10))
+            using (Graphics lGraphics = Graphics.FromImage(lControl))
+            {
+                tmdDrawingSupport.PaintRoundRectGroupbox(new PaintEventArgs(lGraphics, new Rectangle(0, 0, 10, 10)), null);
+            }
+            int lMiddle = lBounds.Left + lBounds.Width / 2;
+            Assert.Equal(SystemColors.ControlLight.ToArgb(), lBitmap.GetPixel(lMiddle, lBounds.Top + 5).ToArgb());
+            Assert.Equal(Color.Black.ToArgb(), lBitmap.GetPixel(lMiddle, lBounds.Top + 18).ToArgb());
+            Assert.Equal(SystemColors.ControlLight.ToArgb(), lBitmap.GetPixel(lMiddle, lBounds.Bottom - 4).ToArgb());
+        }
     }
 }
