@@ -567,21 +567,17 @@ namespace TangoUI
 						// The panel is drawn from FInfoMesssageBounds, the last message box
 						// bounds, not from the paint event's bounds.
 						int backColor = NativeCode.Win32Graphics.ColorToWin32(SystemColors.ControlLight);
-						int borderColor = NativeCode.Win32Graphics.ColorToWin32(Color.Black);
 						IntPtr mainMemDcHdc = Program.FOffscreen.GetGraphicsMainBufferHdc();
 						try
 						{
 								IntPtr newBrush = NativeCode.Win32Graphics.CreateSolidBrush(backColor);
 								IntPtr oldBrush = NativeCode.Win32Graphics.SelectObject(mainMemDcHdc, newBrush);
 								NativeCode.Win32Graphics.RoundRect(mainMemDcHdc, FInfoMesssageBounds.Left, FInfoMesssageBounds.Top, FInfoMesssageBounds.Right, FInfoMesssageBounds.Bottom, cRoundRectCornerDiameter, cRoundRectCornerDiameter);
-
-								IntPtr borderPen = NativeCode.Win32Graphics.CreatePen((int)NativeCode.Win32Graphics.PenStyles.PS_SOLID, 1, borderColor);
-								IntPtr oldPen = NativeCode.Win32Graphics.SelectObject(mainMemDcHdc, borderPen);
-								NativeCode.Win32Graphics.RoundRect(mainMemDcHdc, FInfoMesssageBounds.Left, FInfoMesssageBounds.Top + 18, FInfoMesssageBounds.Right, FInfoMesssageBounds.Bottom, cRoundRectCornerDiameter, cRoundRectCornerDiameter);
 								NativeCode.Win32Graphics.SelectObject(mainMemDcHdc, oldBrush);
-								NativeCode.Win32Graphics.SelectObject(mainMemDcHdc, oldPen);
 								NativeCode.Win32Graphics.DeleteObject(newBrush);
-								NativeCode.Win32Graphics.DeleteObject(borderPen);
+
+								// The panel below the caption, outlined with a black border pen.
+								DrawFilledRoundRect(mainMemDcHdc, Rectangle.FromLTRB(FInfoMesssageBounds.Left, FInfoMesssageBounds.Top + 18, FInfoMesssageBounds.Right, FInfoMesssageBounds.Bottom), SystemColors.ControlLight, Color.Black);
 						}
 						finally
 						{
